@@ -11,12 +11,6 @@ using System.Windows.Forms;
 using System.Security.Cryptography;
 using System.Web;
 using System.Net.Http.Headers;
-//BravaLorReplicationDatasourcesClass usernamespaces
-using RemoteUpdateManagerSecurityNS;
-using BKNetHelperClass;
-using BravaLorReplicationRequestsNS;
-using BravaLorReplicationRequestsCSN;
-using BravaLor.Log;
 using BravaLor.Datasource2;
 
 

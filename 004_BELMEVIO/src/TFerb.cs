@@ -32,13 +32,26 @@ namespace BELMEVIO
         SetLocalDatasourceSettings = 4,
 
         [EnumMember(Value = "signIn")]
-        SignIn = 5
+        SignIn = 5,
+
+        [EnumMember(Value = "signOut")]
+        SignOut = 6,
+
+        [EnumMember(Value = "checkScheduler")]
+        CheckScheduler = 7,
+
+        [EnumMember(Value = "getPreview")]
+        WizardGetPreview = 8,
+
+        WizardGetData = GetData,
+        WizardGetInfo = GetInfo,
+        SetDatasourceSettingsLocal = SetLocalDatasourceSettings
     }
 
     /// <summary>
     /// The list of FERB message response types
     /// </summary>
-    enum TFerbResponseType
+    public enum TFerbResponseType
     {
         /// <summary>
         /// The EnumMember values are the names used for responses on the wire.
@@ -65,7 +78,21 @@ namespace BELMEVIO
         ProgressInfo = 6,
 
         [EnumMember(Value = "keepAlive")]
-        KeepAlive = 7
+        KeepAlive = 7,
+
+        [EnumMember(Value = "signedIn")]
+        SignedInEvent = 8,
+
+        [EnumMember(Value = "signedOut")]
+        SignedOutEvent = 9,
+
+        [EnumMember(Value = "commandError")]
+        CommandError = 10,
+
+        KeepAliveEvent = KeepAlive,
+        ReplicationProgressEvent = ProgressInfo,
+        WizardGetDataResponse = GetDataReply,
+        WizardGetInfoResponse = GetInfoReply
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using BravaLor.Datasource2;
-using BravaLor.Datasource2.Config;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
