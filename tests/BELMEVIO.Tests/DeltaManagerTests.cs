@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using BravaLor.Datasource2;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace BELMEVIO.Tests
@@ -72,13 +70,9 @@ namespace BELMEVIO.Tests
             string lFileName = TDatasourceSupport.SaveBulkInsertFile(lRecords, mFolder);
 
             Assert.Equal(mFolder, Path.GetDirectoryName(lFileName));
-            using (GZipStream lStream = new GZipStream(File.OpenRead(lFileName), CompressionMode.Decompress))
-            using (StreamReader lReader = new StreamReader(lStream))
-            {
-                List<TBulkInsertRecord> lRead = JsonConvert.DeserializeObject<List<TBulkInsertRecord>>(lReader.ReadToEnd());
-                Assert.Equal(new long[] { 7, 8 }, lRead.Select(lRecord => lRecord.RusId).OrderBy(lId => lId));
-                Assert.Equal("+31207", lRead.Single(lRecord => lRecord.RusId == 7).Number);
-            }
+            List<TBulkInsertRecord> lRead = TaskManagerHarness.ReadBulkInsertFile(lFileName);
+            Assert.Equal(new long[] { 7, 8 }, lRead.Select(lRecord => lRecord.RusId).OrderBy(lId => lId));
+            Assert.Equal("+31207", lRead.Single(lRecord => lRecord.RusId == 7).Number);
 
             Assert.Equal("", TDatasourceSupport.SaveBulkInsertFile(new HashSet<TBulkInsertRecord>(), mFolder));
         }
