@@ -204,7 +204,7 @@ namespace VelvoNix
                     //  Detect the datatype.
                     if (ColumnContainsPhoneNumbers(i, 100))
                     {
-                        field.FieldType = TDatasourceFieldTypeEnum.Phonenumber;
+                        field.FieldType = TDatasourceFieldTypeEnum.PhoneNumber;
                     }
                     else
                     {
@@ -450,8 +450,7 @@ namespace VelvoNix
         /// <returns></returns>
         protected override Int32? GetTotal()
         {
-            // This is the raw line count, header included, while the start index skips the header.
-            return File.ReadLines(mSettings.FileName, Encoding.Default).Count();
+            return DatasourceGetTotalRecords();
         }
 
 

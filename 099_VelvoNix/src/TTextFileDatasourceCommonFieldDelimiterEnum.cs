@@ -1,5 +1,3 @@
-using BELMEVIODatasourceBase;
-
 namespace VelvoNix {
     /// <summary>
     /// Each member's value is its delimiter's character code, so casting yields the char.
