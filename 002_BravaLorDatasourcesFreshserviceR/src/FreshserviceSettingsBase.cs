@@ -1,4 +1,3 @@
-using BravaLor.Datasources.RUS2015.Interface.Manage;
 using BravaLor.Datasources.RUS2015.Support;
 
 namespace BravaLor.Datasources.Freshservice.RUS2015

@@ -173,7 +173,7 @@ namespace BravaLor.Datasources.HubSpot.RUS2015
                 if (this.endpoint.Name == constEndpointCompaniesName)
                 {
                     JObject apiResponse;
-                    try { apiResponse = this.api.GetCompaniesV2Paged(offset); }
+                    try { apiResponse = (JObject)this.api.GetCompaniesV2Paged(offset); }
                     catch (Exception ex)
                     {
                         base.fireLog(DatasourceLogLevel.WARN, "Hubspot ReadNextDataFromHubSpot: api.GetCompaniesV2Paged error: " + ex.Message);
@@ -235,7 +235,7 @@ namespace BravaLor.Datasources.HubSpot.RUS2015
                 else if (this.endpoint.Name == constEndpointContactsName)
                 {
                     JObject apiResponse;
-                    try { apiResponse = this.api.GetContactsV1All(offset); }
+                    try { apiResponse = (JObject)this.api.GetContactsV1All(offset); }
                     catch (Exception ex)
                     {
                         base.fireLog(DatasourceLogLevel.WARN, "Hubspot ReadNextDataFromHubSpot: api.GetContactsV1All error: " + ex.Message);

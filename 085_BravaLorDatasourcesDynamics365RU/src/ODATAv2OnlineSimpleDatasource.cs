@@ -1,7 +1,6 @@
 using BravaLor.Datasources.Dynamics365.RUS2015.ODATAv2.Support;
 using BravaLor.Datasources.RUS2015.Events;
 using BravaLor.Datasources.RUS2015.Interface;
-using BravaLor.Datasources.RUS2015.MetaData;
 using BravaLor.Datasources.RUS2015.Support;
 using Microsoft.Xrm.Sdk;
 using Newtonsoft.Json;

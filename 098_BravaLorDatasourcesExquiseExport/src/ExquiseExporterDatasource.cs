@@ -1,6 +1,5 @@
 using BravaLor.Datasources.RUS2015.Support;
-using BravaLor.RUS2015;
-using BravaLor.RUS2015.Connectors;
+using BravaLor.Datasources.TextFile.RUS2015;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -12,6 +12,12 @@ namespace BravaLor.Datasources.RUS2015.Events
     {
     }
 
+    public class DatasourceEndpointProgressInfoEventArgs : EventArgs
+    {
+        public int Progress { get; set; }
+        public int? TotalRecords { get; set; }
+    }
+
     public class DatasourceFailedEventArgs : EventArgs
     {
         public string Error { get; set; }

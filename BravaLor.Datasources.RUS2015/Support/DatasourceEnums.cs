@@ -13,7 +13,17 @@ namespace BravaLor.Datasources.RUS2015.Support
         Warning = (int)TDatasourceLogLevelEnum.Warning,
         Info = (int)TDatasourceLogLevelEnum.Info,
         Debug = (int)TDatasourceLogLevelEnum.Debug,
-        Trace = (int)TDatasourceLogLevelEnum.Trace
+        Trace = (int)TDatasourceLogLevelEnum.Trace,
+
+        ERROR = Error,
+        Critical = Error,
+        WARN = Warning,
+        INFO = Info,
+        Information = Info,
+        Extended = Debug,
+        Verbose = Debug,
+        Debug5 = Trace,
+        Event = Trace
     }
 
     /// <summary>
@@ -31,12 +41,29 @@ namespace BravaLor.Datasources.RUS2015.Support
 
     /// <summary>
     /// Legacy field types; the numbers are those of TDatasourceFieldTypeEnum, since both share the JSON
-    /// of a field list.
+    /// of a field list. The later names are the other spellings the plug-ins use for the same meaning.
     /// </summary>
     public enum DatasourceFieldType
     {
         Unknown = (int)TDatasourceFieldTypeEnum.Unknown,
         String = (int)TDatasourceFieldTypeEnum.String,
-        PhoneNumber = (int)TDatasourceFieldTypeEnum.PhoneNumber
+        PhoneNumber = (int)TDatasourceFieldTypeEnum.PhoneNumber,
+        Name = (int)TDatasourceFieldTypeEnum.Name,
+        Uri = (int)TDatasourceFieldTypeEnum.Uri,
+
+        Text = String,
+        PoorString = String,
+        MultiLineString = String,
+        OriginatorID = Name,
+        DisplayName = Name,
+        Subject = Name,
+        UniqueId = Name,
+        Phone = PhoneNumber,
+        TelephoneNumber = PhoneNumber,
+        PopupUri = Uri,
+        Url = Uri,
+        AbsoluteUri = Uri,
+        LinkUri = Uri,
+        BrowserPopUpLink = Uri
     }
 }

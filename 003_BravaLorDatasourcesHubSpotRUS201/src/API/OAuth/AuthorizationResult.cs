@@ -1,0 +1,6 @@
+namespace BravaLor.Datasources.HubSpot.RUS2015.API.OAuth
+{
+    public class AuthorizationResult : BravaLor.Datasources.RUS2015.Support.AuthorizationResultBase
+    {
+    }
+}
