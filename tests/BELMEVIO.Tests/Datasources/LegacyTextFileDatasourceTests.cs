@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using BravaLor.Datasource2;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BELMEVIO.Tests
+{
+    /// <summary>057 (legacy text file) as the service loads it: config.json entry, TDatasourceLegacy.</summary>
+    public class LegacyTextFileDatasourceTests : IDisposable
+    {
+        private const string cType = "BravaLorDatasourcesTextFileRUS20";
+        private readonly string mFile = Path.Combine(Path.GetTempPath(), "legacy-" + Guid.NewGuid().ToString("N") + ".csv");
+        private readonly string mIntegrationGuid = Guid.NewGuid().ToString();
+        private readonly TaskManagerHarness mHarness = new TaskManagerHarness();
+
+        public LegacyTextFileDatasourceTests()
+        {
+            File.WriteAllLines(mFile, new[]
+            {
+                "Name,City,Phone,Mobile",
+                "Anna de Vries,Haarlem,023 5551234,06 11122233",
+                "Bram Jansen,Leiden,071 5559876,",
+                "Carla Smit,Delft,,06 44455566"
+            });
+        }
+
+        public void Dispose()
+        {
+            File.Delete(mFile);
+            TaskManagerHarness.ForgetIntegration(mIntegrationGuid);
+        }
+
+        private object Settings => new { FileName = mFile };
+
+        [Fact]
+        public void PreviewFindsHeaderDelimiterAndPhoneColumns()
+        {
+            var (lResult, lFailReason) = mHarness.GetData(cType, Settings, 2);
+
+            Assert.Equal("", lFailReason);
+            Assert.Equal(new[] { "0", "1", "2", "3" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.Equal(new[] { "Name", "City", "Phone", "Mobile" }, lResult.DatasourceFields.Select(f => f.FieldLabel));
+            Assert.Equal(new[] { TDatasourceFieldTypeEnum.Unknown, TDatasourceFieldTypeEnum.Unknown, TDatasourceFieldTypeEnum.PhoneNumber, TDatasourceFieldTypeEnum.PhoneNumber },
+                lResult.DatasourceFields.Select(f => f.FieldType).ToArray());
+            Assert.Equal(2, lResult.DatasourceRows.Count);
+            Assert.Equal(new[] { "Bram Jansen", "Leiden", "071 5559876", "" }, lResult.DatasourceRows[1]);
+            Assert.Equal(3, lResult.TotalRecords);
+            Assert.Equal(",", ((JObject)lResult.DatasourceSettings)["Delimiter"].ToString());
+        }
+
+        [Fact]
+        public void FullExportCompletesAndDeltaExportDeletesWhatLeftTheFile()
+        {
+            var lFields = mHarness.GetData(cType, Settings).Result.DatasourceFields;
+
+            var lFull = mHarness.Export(TaskManagerHarness.Task(cType, Settings, TSchedulerAction.StartFull, mIntegrationGuid, lFields, "31", "71"));
+            Assert.Null(lFull.Failed);
+            Assert.Equal(4, lFull.CompletedCount);
+            Assert.Equal(new[] { "+31235551234", "+31611122233", "+31644455566", "+31715559876" }, lFull.Added.Select(r => r.Number).OrderBy(n => n));
+            Assert.Contains("\"City\":\"Delft\"", lFull.Added.First(r => r.Number == "+31644455566").Info);
+
+            // Bram left the file, Carla got a new mobile number
+            File.WriteAllLines(mFile, new[]
+            {
+                "Name,City,Phone,Mobile",
+                "Anna de Vries,Haarlem,023 5551234,06 11122233",
+                "Carla Smit,Delft,,06 77788899"
+            });
+            var lDelta = mHarness.Export(TaskManagerHarness.Task(cType, Settings, TSchedulerAction.StartDelta, mIntegrationGuid, lFields, "31", "71"));
+            Assert.Null(lDelta.Failed);
+            Assert.Equal("+31677788899", Assert.Single(lDelta.Added).Number);
+            Assert.Equal(new[] { "+31644455566", "+31715559876" }.Select(n => lFull.Added.Single(r => r.Number == n).RusId.ToString()).OrderBy(h => h),
+                lDelta.Deleted.OrderBy(h => h));
+        }
+
+        [Fact]
+        public void FileThatDoesNotExistFailsPreviewAndExportWithThePluginsMessage()
+        {
+            string lMissing = Path.Combine(Path.GetTempPath(), "absent-" + Guid.NewGuid().ToString("N") + ".csv");
+            string lMessage = "File \"" + lMissing + "\" does not exist.";
+
+            var (lResult, lFailReason) = mHarness.GetData(cType, new { FileName = lMissing });
+            Assert.Null(lResult);
+            Assert.Equal(lMessage, lFailReason);
+
+            var lExport = mHarness.Export(TaskManagerHarness.Task(cType, new { FileName = lMissing }, TSchedulerAction.StartFull, mIntegrationGuid, new TDatasourceField[0]));
+            Assert.Equal(lMessage, lExport.Failed);
+            Assert.Null(lExport.CompletedCount);
+        }
+    }
+}
