@@ -46,7 +46,7 @@ namespace BELMEVIODatasourceLeadsquared
                     AddDatasourceRowsLeads(aList);
 
                     FireProgressInfoEvent(
-                        TDatasourceStatusEnum.RowsRead,
+                        TDatasourceStatusEnum.RetrievingData,
                         mLeadFound + mAccountFound,
                         aTotal);
                 }
@@ -439,7 +439,7 @@ namespace BELMEVIODatasourceLeadsquared
             {
                 Identifier = TCompanyDatasourceFieldIdentifier.PopUpUri,
                 FieldLabel = TCompanyDatasourceFieldIdentifier.PopUpUri,
-                FieldType = TDatasourceFieldTypeEnum.Url,
+                FieldType = TDatasourceFieldTypeEnum.Uri,
                 Disabled = false
             });
         }

@@ -51,17 +51,17 @@ namespace PelteRen
                 while (aList.Count < aRequestSize && !mContactsDone)
                 {
                     AddDatasourceRowsContacts(aList);
-                    FireProgressInfoEvent(TDatasourceStatusEnum.csLoadingView, mContactsIndex + mCompaniesIndex, aTotal);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mContactsIndex + mCompaniesIndex, aTotal);
 
                     if (mContactsDone)
                     {
-                        FireLogEvent(TDatasourceLogLevelEnum.csImportant, "Contacts query finished with " + mContactsIndex.ToString() + " items");
+                        FireLogEvent(TDatasourceLogLevelEnum.Info, "Contacts query finished with " + mContactsIndex.ToString() + " items");
                     }
                 }
             }
             catch (Exception E)
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csFailure, "Error querying Contacts: " + E.Message);
+                FireLogEvent(TDatasourceLogLevelEnum.Error, "Error querying Contacts: " + E.Message);
                 Failed = true;
                 return false;
             }
@@ -75,17 +75,17 @@ namespace PelteRen
                 while (aList.Count < aRequestSize && !mCompaniesDone)
                 {
                     AddDatasourceRowsCompanies(aList);
-                    FireProgressInfoEvent(TDatasourceStatusEnum.csLoadingView, mContactsIndex + mCompaniesIndex, aTotal);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mContactsIndex + mCompaniesIndex, aTotal);
 
                     if (mCompaniesDone)
                     {
-                        FireLogEvent(TDatasourceLogLevelEnum.csImportant, "Companies query finished with " + mCompaniesIndex.ToString() + " items");
+                        FireLogEvent(TDatasourceLogLevelEnum.Info, "Companies query finished with " + mCompaniesIndex.ToString() + " items");
                     }
                 }
             }
             catch (Exception E)
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csFailure, "Error querying Companies: " + E.Message);
+                FireLogEvent(TDatasourceLogLevelEnum.Error, "Error querying Companies: " + E.Message);
                 Failed = true;
                 return false;
             }
@@ -336,14 +336,14 @@ namespace PelteRen
         /// </summary>
         protected override void CreateDatasourceFields()
         {
-            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_PHONE, FieldLabel = TDatasourceConstants.F_PHONE, FieldType = TDatasourceFieldTypeEnum.Phone, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_DISPLAYNAME, FieldLabel = TDatasourceConstants.F_DISPLAYNAME, FieldType = TDatasourceFieldTypeEnum.DisplayName, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_PHONE, FieldLabel = TDatasourceConstants.F_PHONE, FieldType = TDatasourceFieldTypeEnum.PhoneNumber, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_DISPLAYNAME, FieldLabel = TDatasourceConstants.F_DISPLAYNAME, FieldType = TDatasourceFieldTypeEnum.Name, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_ORGANIZATION, FieldLabel = TDatasourceConstants.F_ORGANIZATION, FieldType = TDatasourceFieldTypeEnum.Organization, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_EMAILADDRESS, FieldLabel = TDatasourceConstants.F_EMAILADDRESS, FieldType = TDatasourceFieldTypeEnum.EmailAddress, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_EMAILADDRESS, FieldLabel = TDatasourceConstants.F_EMAILADDRESS, FieldType = TDatasourceFieldTypeEnum.Email, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_ADDRESS, FieldLabel = TDatasourceConstants.F_ADDRESS, FieldType = TDatasourceFieldTypeEnum.Address, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_CITY, FieldLabel = TDatasourceConstants.F_CITY, FieldType = TDatasourceFieldTypeEnum.City, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_COUNTRY, FieldLabel = TDatasourceConstants.F_COUNTRY, FieldType = TDatasourceFieldTypeEnum.Country, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_POPUPURI, FieldLabel = TDatasourceConstants.F_POPUPURI, FieldType = TDatasourceFieldTypeEnum.PopUpUri, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = TDatasourceConstants.F_POPUPURI, FieldLabel = TDatasourceConstants.F_POPUPURI, FieldType = TDatasourceFieldTypeEnum.Uri, Disabled = false });
         }
 
         protected void GetAccessTokenFromRefreshToken(int aRetries = 0)
@@ -393,14 +393,14 @@ namespace PelteRen
             mAccessToken = result?.AccessToken;
             if (string.IsNullOrEmpty(mAccessToken))
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csImportant, "InfusionSoft GetAccessTokenFromRefreshToken() returned no accesstoken");
+                FireLogEvent(TDatasourceLogLevelEnum.Info, "InfusionSoft GetAccessTokenFromRefreshToken() returned no accesstoken");
                 throw new Exception("Token query returned no access token");
             }
 
             refreshtoken = result.RefreshToken;
             if (string.IsNullOrEmpty(refreshtoken))
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csImportant, "InfusionSoft GetAccessTokenFromRefreshToken() returned no refreshtoken");
+                FireLogEvent(TDatasourceLogLevelEnum.Info, "InfusionSoft GetAccessTokenFromRefreshToken() returned no refreshtoken");
                 throw new Exception("Token query returned no refresh token");
             }
             // The token returned by the backend is stored so that the next run starts from it
@@ -418,7 +418,7 @@ namespace PelteRen
 
         protected override void InitializeDatasource(string aJsonDatasourceSettings, bool aFullImport)
         {
-            FireLogEvent(TDatasourceLogLevelEnum.csTrace, "Infolinq initialize");
+            FireLogEvent(TDatasourceLogLevelEnum.Trace, "Infolinq initialize");
             base.InitializeDatasource(aJsonDatasourceSettings, aFullImport);
 
             mSettings = JsonConvert.DeserializeObject<TInfusionSoftDatasourceSettings>(aJsonDatasourceSettings);
@@ -449,7 +449,7 @@ namespace PelteRen
             {
                 throw new Exception("Unable to retrieve access token");
             }
-            FireLogEvent(TDatasourceLogLevelEnum.csImportant, "Using AccessToken");
+            FireLogEvent(TDatasourceLogLevelEnum.Info, "Using AccessToken");
 
 
             //Domain for popups: with https and ending /
@@ -484,7 +484,7 @@ namespace PelteRen
         {
             try
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csData, "Reading infusionsoft initialrefreshtoken");
+                FireLogEvent(TDatasourceLogLevelEnum.Trace, "Reading infusionsoft initialrefreshtoken");
                 // CreateSubKey opens the key, or creates it if absent, under HKLM. This needs
                 // write access to the machine hive even when only reading.
                 RegistryKey CompanyKey = Registry.LocalMachine.CreateSubKey(cRegistryBase);
@@ -501,7 +501,7 @@ namespace PelteRen
             }
             catch (Exception E)
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csData, "Unable to read infusionsoft initialrefreshtoken. Error: " + E.Message);
+                FireLogEvent(TDatasourceLogLevelEnum.Trace, "Unable to read infusionsoft initialrefreshtoken. Error: " + E.Message);
                 return null;
             }
         }
@@ -509,7 +509,7 @@ namespace PelteRen
         {
             try
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csData, "Reading infusionsoft refreshtoken");
+                FireLogEvent(TDatasourceLogLevelEnum.Trace, "Reading infusionsoft refreshtoken");
                 RegistryKey CompanyKey = Registry.LocalMachine.CreateSubKey(cRegistryBase);
                 
                 // The refresh token is stored under the integration GUID alone. The initial token
@@ -521,7 +521,7 @@ namespace PelteRen
             }
             catch (Exception E)
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csData, "Unable to read infusionsoft refreshtoken. Error: " + E.Message);
+                FireLogEvent(TDatasourceLogLevelEnum.Trace, "Unable to read infusionsoft refreshtoken. Error: " + E.Message);
                 return null;
             }
         }
@@ -529,7 +529,7 @@ namespace PelteRen
         {
             try
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csData, "Writing infusionsoft initialrefreshtoken");
+                FireLogEvent(TDatasourceLogLevelEnum.Trace, "Writing infusionsoft initialrefreshtoken");
 
                 // Unicode (UTF-16) encoding here must match the decoding in the read methods.
                 byte[] toencrypt = Encoding.Unicode.GetBytes(aRefreshToken);
@@ -544,7 +544,7 @@ namespace PelteRen
             }
             catch (Exception E)
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csFailure, "Unable to write infusionsoft refreshtoken. Error: " + E.Message);
+                FireLogEvent(TDatasourceLogLevelEnum.Error, "Unable to write infusionsoft refreshtoken. Error: " + E.Message);
             }
         }
 
@@ -552,7 +552,7 @@ namespace PelteRen
         {
             try
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csData, "Writing infusionsoft refreshtoken");
+                FireLogEvent(TDatasourceLogLevelEnum.Trace, "Writing infusionsoft refreshtoken");
 
                 byte[] toencrypt = Encoding.Unicode.GetBytes(aRefreshToken);
                 byte[] encVal = ProtectedData.Protect(toencrypt, cRegistryExtraPass, DataProtectionScope.LocalMachine);
@@ -565,7 +565,7 @@ namespace PelteRen
             }
             catch (Exception E)
             {
-                FireLogEvent(TDatasourceLogLevelEnum.csFailure, "Unable to write infusionsoft refreshtoken. Error: " + E.Message);
+                FireLogEvent(TDatasourceLogLevelEnum.Error, "Unable to write infusionsoft refreshtoken. Error: " + E.Message);
             }
         }
         #endregion

@@ -127,7 +127,7 @@ namespace BELMEVIODatasourceAct
                     AddDatasourceRowsContacts(aList);
                     
                     // Post progress info
-                    FireProgressInfoEvent(TDatasourceStatusEnum.Working, mContactIndex + mCompanyIndex, aTotal);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mContactIndex + mCompanyIndex, aTotal);
 
                     // Check the done flag
                     if (mContactsDone)
@@ -135,7 +135,7 @@ namespace BELMEVIODatasourceAct
                         // The done flag is set when a page holds fewer than 100 items. A source
                         // with an exact multiple of 100 items therefore needs one extra request
                         // that returns an empty array.
-                        FireLogEvent(TDatasourceLogLevelEnum.Information, "Contacts query finished with " + mContactIndex + " items");
+                        FireLogEvent(TDatasourceLogLevelEnum.Info, "Contacts query finished with " + mContactIndex + " items");
                     }
                 }
             }
@@ -159,12 +159,12 @@ namespace BELMEVIODatasourceAct
                     AddDatasourceRowsCompanies(aList);
                     
                     // Post progress info
-                    FireProgressInfoEvent(TDatasourceStatusEnum.Working, mContactIndex + mCompanyIndex, aTotal);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mContactIndex + mCompanyIndex, aTotal);
 
                     // Check the done flag
                     if (mCompaniesDone)
                     {
-                        FireLogEvent(TDatasourceLogLevelEnum.Information, "Companies query finished with " + mCompanyIndex + " items");
+                        FireLogEvent(TDatasourceLogLevelEnum.Info, "Companies query finished with " + mCompanyIndex + " items");
                     }
                 }
             }
@@ -432,18 +432,18 @@ namespace BELMEVIODatasourceAct
         protected override void CreateDatasourceFields()
         {
             // Add essential fields
-            AddDatasourceField(new TDatasourceField {Identifier = "Phone", FieldLabel = "Phone", FieldType = TDatasourceFieldTypeEnum.Phone, Disabled = false});
+            AddDatasourceField(new TDatasourceField {Identifier = "Phone", FieldLabel = "Phone", FieldType = TDatasourceFieldTypeEnum.PhoneNumber, Disabled = false});
             // The order of these fields defines the column positions of every row built in the
             // AddDatasourceRows methods. Changing it requires changing those lists too.
             AddDatasourceField(new TDatasourceField {Identifier = "DisplayName", FieldLabel = "DisplayName", FieldType = TDatasourceFieldTypeEnum.Name, Disabled = false});
             
             // Add other, optional and disabled fields
             AddDatasourceField(new TDatasourceField {Identifier = "Organization", FieldLabel = "Organization", FieldType = TDatasourceFieldTypeEnum.Organization, Disabled = false});
-            AddDatasourceField(new TDatasourceField {Identifier = "Email", FieldLabel = "Email", FieldType = TDatasourceFieldTypeEnum.EMail, Disabled = false});
+            AddDatasourceField(new TDatasourceField {Identifier = "Email", FieldLabel = "Email", FieldType = TDatasourceFieldTypeEnum.Email, Disabled = false});
             AddDatasourceField(new TDatasourceField {Identifier = "Address", FieldLabel = "Address", FieldType = TDatasourceFieldTypeEnum.Address, Disabled = false});
             AddDatasourceField(new TDatasourceField {Identifier = "City", FieldLabel = "City", FieldType = TDatasourceFieldTypeEnum.City, Disabled = false});
             AddDatasourceField(new TDatasourceField {Identifier = "Country", FieldLabel = "Country", FieldType = TDatasourceFieldTypeEnum.Country, Disabled = false});
-            AddDatasourceField(new TDatasourceField {Identifier = "PopUpUri", FieldLabel = "PopUpUri", FieldType = TDatasourceFieldTypeEnum.PopupUri, Disabled = false});
+            AddDatasourceField(new TDatasourceField {Identifier = "PopUpUri", FieldLabel = "PopUpUri", FieldType = TDatasourceFieldTypeEnum.Uri, Disabled = false});
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ public class TDatasourceNanny4All : TDatasourceBase
             if (!mParentsDone)
             {
                 AddDatasourceRowsParents(aRequestSize, aList);
-                FireProgressInfoEvent(TDatasourceStatusEnum.Importing, aList.Count, aTotal);
+                FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, aList.Count, aTotal);
             }
         }
         catch (Exception lException)
@@ -176,7 +176,7 @@ public class TDatasourceNanny4All : TDatasourceBase
             {
                 Identifier = "Phone",
                 FieldLabel = "Phone",
-                FieldType = TDatasourceFieldTypeEnum.Phone,
+                FieldType = TDatasourceFieldTypeEnum.PhoneNumber,
                 Disabled = false
             }
         );
@@ -185,7 +185,7 @@ public class TDatasourceNanny4All : TDatasourceBase
             {
                 Identifier = "Name",
                 FieldLabel = "Name",
-                FieldType = TDatasourceFieldTypeEnum.Text,
+                FieldType = TDatasourceFieldTypeEnum.String,
                 Disabled = false
             }
         );
@@ -194,7 +194,7 @@ public class TDatasourceNanny4All : TDatasourceBase
             {
                 Identifier = "PopUpUri",
                 FieldLabel = "PopUpUri",
-                FieldType = TDatasourceFieldTypeEnum.DatasourceUri,
+                FieldType = TDatasourceFieldTypeEnum.Uri,
                 Disabled = false
             }
         );

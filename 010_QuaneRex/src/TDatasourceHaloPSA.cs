@@ -53,7 +53,7 @@ namespace QuaneRex
 				{
 					AddDatasourceRowsUsers(aList);
 					// This progress count leaves out sites; only the sites loop adds mSitesFound.
-					FireProgressInfoEvent(TDatasourceStatusEnum.Started, mUsersFound + mSuppliersFound, aTotal);
+					FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mUsersFound + mSuppliersFound, aTotal);
 				}
 			}
 			catch (WebException ex)
@@ -76,7 +76,7 @@ namespace QuaneRex
 				while (aList.Count < aRequestSize && !mSuppliersDone)
 				{
 					AddDatasourceRowsSuppliers(aList);
-					FireProgressInfoEvent(TDatasourceStatusEnum.Started, mUsersFound + mSuppliersFound, aTotal);
+					FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mUsersFound + mSuppliersFound, aTotal);
 				}
 			}
 			catch (WebException ex)
@@ -97,7 +97,7 @@ namespace QuaneRex
 				while (aList.Count < aRequestSize && !mSitesDone)
 				{
 					AddDatasourceRowsSites(aList);
-					FireProgressInfoEvent(TDatasourceStatusEnum.Started, mUsersFound + mSuppliersFound + mSitesFound, aTotal);
+					FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mUsersFound + mSuppliersFound + mSitesFound, aTotal);
 				}
 			}
 			catch (WebException ex)
@@ -526,7 +526,7 @@ namespace QuaneRex
 				{
 					Identifier = "Phone",
 					FieldLabel = "Phone",
-					FieldType = TDatasourceFieldTypeEnum.PHONE,
+					FieldType = TDatasourceFieldTypeEnum.PhoneNumber,
 					Disabled = false
 				});
 			AddDatasourceField(
@@ -534,7 +534,7 @@ namespace QuaneRex
 				{
 					Identifier = "DisplayName",
 					FieldLabel = "DisplayName",
-					FieldType = TDatasourceFieldTypeEnum.TEXT,
+					FieldType = TDatasourceFieldTypeEnum.String,
 					Disabled = false
 				});
 			AddDatasourceField(
@@ -542,7 +542,7 @@ namespace QuaneRex
 				{
 					Identifier = "Email",
 					FieldLabel = "Email",
-					FieldType = TDatasourceFieldTypeEnum.EMAIL,
+					FieldType = TDatasourceFieldTypeEnum.Email,
 					Disabled = false
 				});
 			AddDatasourceField(
@@ -550,7 +550,7 @@ namespace QuaneRex
 				{
 					Identifier = "PopUpUri",
 					FieldLabel = "PopUpUri",
-					FieldType = TDatasourceFieldTypeEnum.URL,
+					FieldType = TDatasourceFieldTypeEnum.Uri,
 					Disabled = false
 				});
 			AddDatasourceField(
@@ -558,7 +558,7 @@ namespace QuaneRex
 				{
 					Identifier = "Organization",
 					FieldLabel = "Organization",
-					FieldType = TDatasourceFieldTypeEnum.ORGANIZATION,
+					FieldType = TDatasourceFieldTypeEnum.Organization,
 					Disabled = false
 				});
 			AddDatasourceField(
@@ -566,7 +566,7 @@ namespace QuaneRex
 				{
 					Identifier = "AddNewTicketURL",
 					FieldLabel = "AddNewTicketURL",
-					FieldType = TDatasourceFieldTypeEnum.URL,
+					FieldType = TDatasourceFieldTypeEnum.Uri,
 					Disabled = false
 				});
 			AddDatasourceField(
@@ -574,7 +574,7 @@ namespace QuaneRex
 				{
 					Identifier = "Type",
 					FieldLabel = "Type",
-					FieldType = TDatasourceFieldTypeEnum.UNKNOWN,
+					FieldType = TDatasourceFieldTypeEnum.Unknown,
 					Disabled = false
 				});
 			AddDatasourceField(
@@ -582,7 +582,7 @@ namespace QuaneRex
 				{
 					Identifier = "ID",
 					FieldLabel = "ID",
-					FieldType = TDatasourceFieldTypeEnum.UNKNOWN,
+					FieldType = TDatasourceFieldTypeEnum.Unknown,
 					Disabled = false
 				});
 		}

@@ -49,7 +49,7 @@ namespace BELMEVIODatasourceOffice
                 while (aList.Count < aRequestSize && !mMeContactsDone)
                 {
                     AddDatasourceRowsMeContacts(aList);
-                    FireProgressInfoEvent(TDatasourceStatusEnum.Downloading, mMeContactsFound, aTotal);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mMeContactsFound, aTotal);
                     if (mMeContactsDone) FireLogEvent(TDatasourceLogLevelEnum.Info, $"Office me/contacts query finished with {mMeContactsFound} items");
                 }
             }
@@ -95,7 +95,7 @@ namespace BELMEVIODatasourceOffice
             HttpStatusCode? code = null;
             string responseBodyString = null;
             // The 10000 entry is passed through to PerformHttpRequest as its int[] argument.
-            if (PerformHttpRequest(request, new HttpStatusCode[] { }, true, true, new int[] { 10000 }, out status, out code, out responseBodyString))
+            if (PerformHttpRequest(request, new HttpStatusCode[] { }, true, true, new int[] { 10000 }, ref status, ref code, ref responseBodyString))
             {
                 if (string.IsNullOrEmpty(responseBodyString))
                 {
@@ -248,16 +248,16 @@ namespace BELMEVIODatasourceOffice
         {
             // The order here defines the column indexes that row arrays in
             // AddDatasourceRowsMeContacts must follow.
-            AddDatasourceField(new TDatasourceField() { Identifier = "Phone", FieldLabel = "Phone", FieldType = TDatasourceFieldTypeEnum.Phone, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "Name", FieldLabel = "Name", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "Phone", FieldLabel = "Phone", FieldType = TDatasourceFieldTypeEnum.PhoneNumber, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "Name", FieldLabel = "Name", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = "Organization", FieldLabel = "Organization", FieldType = TDatasourceFieldTypeEnum.Organization, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = "Email", FieldLabel = "Email", FieldType = TDatasourceFieldTypeEnum.Email, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = "Address", FieldLabel = "Address", FieldType = TDatasourceFieldTypeEnum.Address, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = "City", FieldLabel = "City", FieldType = TDatasourceFieldTypeEnum.City, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = "Country", FieldLabel = "Country", FieldType = TDatasourceFieldTypeEnum.Country, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "Type", FieldLabel = "Type", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false});
-            AddDatasourceField(new TDatasourceField() { Identifier = "Id", FieldLabel = "Id", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "EntryId", FieldLabel = "EntryId", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "Type", FieldLabel = "Type", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false});
+            AddDatasourceField(new TDatasourceField() { Identifier = "Id", FieldLabel = "Id", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "EntryId", FieldLabel = "EntryId", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace BELMEVIODatasourceOffice
                 string responseBodyString = null;
                 // Unauthorized is passed in the list argument together with 2000 in the int[]
                 // argument.
-                if (PerformHttpRequest(request, new HttpStatusCode[] { HttpStatusCode.Unauthorized }, true, true, new int[] { 2000 }, out status, out code, out responseBodyString))
+                if (PerformHttpRequest(request, new HttpStatusCode[] { HttpStatusCode.Unauthorized }, true, true, new int[] { 2000 }, ref status, ref code, ref responseBodyString))
                 {
                     var response = JsonConvert.DeserializeObject<OfficeTranslateExchangeIdResponse>(responseBodyString ?? "");
                     if (response != null)

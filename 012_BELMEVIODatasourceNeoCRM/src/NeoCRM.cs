@@ -192,7 +192,7 @@ namespace BELMEVIODatasourceNeoCRM
                 while (aList.Count < aRequestSize && !aEntityDone)
                 {
                     AddNeoCrmDatasourceRows(aList, aEntityName, JobId, ref aEntityDone, ref aEntitiesOffset, ref aEntitiesFound);
-                    FireProgressInfoEvent(TDatasourceStatusEnum.SendingData, (mLeadsFound + mContactsFound + mAccountsFound), Total);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, (mLeadsFound + mContactsFound + mAccountsFound), Total);
                 }
             }
             catch (DatasourceHttpException HttpEx)
@@ -509,17 +509,17 @@ namespace BELMEVIODatasourceNeoCRM
         /// </summary>
         protected override void CreateDatasourceFields()
         {
-            AddDatasourceField(new TDatasourceField() { Identifier = "Phone", FieldLabel = "Phone", FieldType = TDatasourceFieldTypeEnum.Phonenumber, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "ID", FieldLabel = "ID", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "Phone", FieldLabel = "Phone", FieldType = TDatasourceFieldTypeEnum.PhoneNumber, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "ID", FieldLabel = "ID", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = "Email", FieldLabel = "Email", FieldType = TDatasourceFieldTypeEnum.Email, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "DisplayName", FieldLabel = "DisplayName", FieldType = TDatasourceFieldTypeEnum.Label, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "Department", FieldLabel = "Department", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "PopUpUri", FieldLabel = "PopUpUri", FieldType = TDatasourceFieldTypeEnum.Website, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "Type", FieldLabel = "Type", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "Address", FieldLabel = "Address", FieldType = TDatasourceFieldTypeEnum.Longtext, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "PostalCode", FieldLabel = "PostalCode", FieldType = TDatasourceFieldTypeEnum.Text, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "DisplayName", FieldLabel = "DisplayName", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "Department", FieldLabel = "Department", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "PopUpUri", FieldLabel = "PopUpUri", FieldType = TDatasourceFieldTypeEnum.Uri, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "Type", FieldLabel = "Type", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "Address", FieldLabel = "Address", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "PostalCode", FieldLabel = "PostalCode", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
             AddDatasourceField(new TDatasourceField() { Identifier = "Organization", FieldLabel = "Organization", FieldType = TDatasourceFieldTypeEnum.MultiEnum, Disabled = false });
-            AddDatasourceField(new TDatasourceField() { Identifier = "City", FieldLabel = "City", FieldType = TDatasourceFieldTypeEnum.Datetime, Disabled = false });
+            AddDatasourceField(new TDatasourceField() { Identifier = "City", FieldLabel = "City", FieldType = TDatasourceFieldTypeEnum.DateTime, Disabled = false });
         }
 
         protected override void InitializeDatasource(string aJsonDatasourceSettings, bool aFullImport)
@@ -950,7 +950,7 @@ namespace BELMEVIODatasourceNeoCRM
 
         protected override object DatasourceGetInfo(string aInfo)
         {
-            FireLogEvent(TDatasourceLogLevelEnum.Information, "DatasourceGetInfo (Info=" + aInfo + ")");
+            FireLogEvent(TDatasourceLogLevelEnum.Info, "DatasourceGetInfo (Info=" + aInfo + ")");
 
             switch (aInfo)
             {

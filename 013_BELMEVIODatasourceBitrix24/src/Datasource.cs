@@ -106,7 +106,7 @@ public class TDatasourceBitrix24 : TDatasourceBase
             while (aList.Count < aRequestSize && !mCompanyDone)
             {
                 AddDatasourceRowsCompanies(aList);
-                FireProgressInfoEvent(TDatasourceStatusEnum.Importing, mCompanyFound + mContactFound, aTotal);
+                FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mCompanyFound + mContactFound, aTotal);
             }
         }
         catch (WebException wex)
@@ -150,7 +150,7 @@ public class TDatasourceBitrix24 : TDatasourceBase
             while (aList.Count < aRequestSize && !mContactDone)
             {
                 AddDatasourceRowsContacts(aList);
-                FireProgressInfoEvent(TDatasourceStatusEnum.Importing, mContactFound + mCompanyFound, aTotal);
+                FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mContactFound + mCompanyFound, aTotal);
             }
         }
         catch (Exception ex)
@@ -442,7 +442,7 @@ public class TDatasourceBitrix24 : TDatasourceBase
         {
             Identifier = "Address",
             FieldLabel = "Address",
-            FieldType = TDatasourceFieldTypeEnum.Street,
+            FieldType = TDatasourceFieldTypeEnum.Address,
             Disabled = false
         });
         this.AddDatasourceField(new TDatasourceField()
@@ -463,7 +463,7 @@ public class TDatasourceBitrix24 : TDatasourceBase
         {
             Identifier = "PopUpUri",
             FieldLabel = "PopUpUri",
-            FieldType = TDatasourceFieldTypeEnum.Link,
+            FieldType = TDatasourceFieldTypeEnum.Uri,
             Disabled = false
         });
         this.AddDatasourceField(new TDatasourceField()

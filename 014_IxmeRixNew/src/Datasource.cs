@@ -185,7 +185,7 @@ namespace IxmeRixNew
                 while (aList.Count < aRequestSize && !mPartnersDone)
                 {
                     AddDatasourceRowsPartners(aList);
-                    FireProgressInfoEvent(TDatasourceStatusEnum.Loading, mPartnersFound + mLeadsFound, aTotal);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mPartnersFound + mLeadsFound, aTotal);
                 }
             }
             catch (DatasourceHttpException pe)
@@ -202,7 +202,7 @@ namespace IxmeRixNew
                 while (aList.Count < aRequestSize && !mLeadsDone)
                 {
                     AddDatasourceRowsLeads(aList);
-                    FireProgressInfoEvent(TDatasourceStatusEnum.Loading, mPartnersFound + mLeadsFound, aTotal);
+                    FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mPartnersFound + mLeadsFound, aTotal);
                 }
             }
             catch (DatasourceHttpException le)
@@ -313,7 +313,7 @@ namespace IxmeRixNew
                     }
                     catch (Exception ex)
                     {
-                        FireLogEvent(TDatasourceLogLevelEnum.ExceptionDetail, $"Skipping partner {item?.id}: {ex.Message}");
+                        FireLogEvent(TDatasourceLogLevelEnum.Error, $"Skipping partner {item?.id}: {ex.Message}");
                     }
                 }
                 // A short page is the last page. A full page moves the offset on by cPageSize;
@@ -408,7 +408,7 @@ namespace IxmeRixNew
                     }
                     catch (Exception ex)
                     {
-                        FireLogEvent(TDatasourceLogLevelEnum.ExceptionDetail, $"Skipping lead {item?.id}: {ex.Message}");
+                        FireLogEvent(TDatasourceLogLevelEnum.Error, $"Skipping lead {item?.id}: {ex.Message}");
                     }
                 }
                 if (resultJson.result.Count < cPageSize)
@@ -435,21 +435,21 @@ namespace IxmeRixNew
             {
                 Identifier = "DisplayName",
                 FieldLabel = "DisplayName",
-                FieldType = TDatasourceFieldTypeEnum.FullName,
+                FieldType = TDatasourceFieldTypeEnum.Name,
                 Disabled = false
             });
             AddDatasourceField(new TDatasourceField()
             {
                 Identifier = "PhoneNumber",
                 FieldLabel = "PhoneNumber",
-                FieldType = TDatasourceFieldTypeEnum.Phone,
+                FieldType = TDatasourceFieldTypeEnum.PhoneNumber,
                 Disabled = false
             });
             AddDatasourceField(new TDatasourceField()
             {
                 Identifier = "Mobile",
                 FieldLabel = "Mobile",
-                FieldType = TDatasourceFieldTypeEnum.Phone,
+                FieldType = TDatasourceFieldTypeEnum.PhoneNumber,
                 Disabled = false
             });
             AddDatasourceField(new TDatasourceField()
@@ -470,14 +470,14 @@ namespace IxmeRixNew
             {
                 Identifier = "City",
                 FieldLabel = "City",
-                FieldType = TDatasourceFieldTypeEnum.Locality,
+                FieldType = TDatasourceFieldTypeEnum.City,
                 Disabled = false
             });
             AddDatasourceField(new TDatasourceField()
             {
                 Identifier = "Address",
                 FieldLabel = "Address",
-                FieldType = TDatasourceFieldTypeEnum.AddressLines,
+                FieldType = TDatasourceFieldTypeEnum.Address,
                 Disabled = false
             });
             AddDatasourceField(new TDatasourceField()
@@ -491,7 +491,7 @@ namespace IxmeRixNew
             {
                 Identifier = "Country",
                 FieldLabel = "Country",
-                FieldType = TDatasourceFieldTypeEnum.CountryOrRegion,
+                FieldType = TDatasourceFieldTypeEnum.Country,
                 Disabled = false
             });
             AddDatasourceField(new TDatasourceField()

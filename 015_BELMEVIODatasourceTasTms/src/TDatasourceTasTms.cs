@@ -95,7 +95,7 @@ namespace BELMEVIODatasourceTasTms
                 while (aList.Count < aRequestSize && !mCustomersDone)
                 {
                     AddDatasourceRowsCustomers(aList);
-                    FireProgressInfoEvent(BravaLor.Datasource2.TDatasourceStatusEnum.cMatchingContacts, mCustomersFound + mSuppliersFound, aTotal);
+                    FireProgressInfoEvent(BravaLor.Datasource2.TDatasourceStatusEnum.RetrievingData, mCustomersFound + mSuppliersFound, aTotal);
                 }
             }
             catch (DatasourceHttpException http)
@@ -126,7 +126,7 @@ namespace BELMEVIODatasourceTasTms
                 while (aList.Count < aRequestSize && !mSuppliersDone)
                 {
                     AddDatasourceRowsSuppliers(aList);
-                    FireProgressInfoEvent(BravaLor.Datasource2.TDatasourceStatusEnum.cMatchingContacts, mCustomersFound + mSuppliersFound, aTotal);
+                    FireProgressInfoEvent(BravaLor.Datasource2.TDatasourceStatusEnum.RetrievingData, mCustomersFound + mSuppliersFound, aTotal);
                 }
             }
             catch (DatasourceHttpException http)
@@ -347,15 +347,15 @@ namespace BELMEVIODatasourceTasTms
         {
             // Each field's position here defines the column index of the row arrays built in the
             // AddDatasourceRows methods.
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Phone), FieldLabel = "Phone", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cPhone, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.ID), FieldLabel = "ID", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cText, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.DisplayName), FieldLabel = "DisplayName", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cName, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Address), FieldLabel = "Address", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cAddress, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Country), FieldLabel = "Country", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cCountry, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.PostalCode), FieldLabel = "PostalCode", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cText, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.City), FieldLabel = "City", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cCity, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Email), FieldLabel = "Email", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cEmail, Disabled = false });
-            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.PopUpUri), FieldLabel = "PopUpUri", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.cWebsite, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Phone), FieldLabel = "Phone", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.PhoneNumber, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.ID), FieldLabel = "ID", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.DisplayName), FieldLabel = "DisplayName", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.Name, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Address), FieldLabel = "Address", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.Address, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Country), FieldLabel = "Country", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.Country, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.PostalCode), FieldLabel = "PostalCode", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.City), FieldLabel = "City", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.City, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.Email), FieldLabel = "Email", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.Email, Disabled = false });
+            AddDatasourceField(new BravaLor.Datasource2.TDatasourceField() { Identifier = nameof(BravaLor.Datasource2.TDatasourceBase.TRowStruct.PopUpUri), FieldLabel = "PopUpUri", FieldType = BravaLor.Datasource2.TDatasourceFieldTypeEnum.Uri, Disabled = false });
         }
 
         protected override void InitializeDatasource(string aJsonDatasourceSettings, bool aFullImport)
@@ -372,7 +372,7 @@ namespace BELMEVIODatasourceTasTms
 
         protected override object DatasourceGetInfo(string aInfo)
         {
-            FireLogEvent(BravaLor.Datasource2.TDatasourceLogLevelEnum.cInfo, "DatasourceGetInfo (Info=" + aInfo + ")");
+            FireLogEvent(BravaLor.Datasource2.TDatasourceLogLevelEnum.Info, "DatasourceGetInfo (Info=" + aInfo + ")");
             switch (aInfo)
             {
                 // "ActiveSettings" returns the current credentials as a dictionary. Any other key

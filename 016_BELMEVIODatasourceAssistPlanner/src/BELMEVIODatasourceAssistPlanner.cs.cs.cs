@@ -62,7 +62,7 @@ namespace BELMEVIODatasourceAssistPlanner
             try
             {
                 AddDatasourceRowsContacts(aList);
-                FireProgressInfoEvent(TDatasourceStatusEnum.dssBusyReadingData, mContactsFound, aTotal);
+                FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mContactsFound, aTotal);
             }
             catch (WebException webEx)
             {
@@ -74,7 +74,7 @@ namespace BELMEVIODatasourceAssistPlanner
                 {
                     //401-Unauthorized, token could not be verified or is expired
                     var aMessage = "Error querying phonebook: AssistPlanner returned 401-Unauthorized, Please check client ID and client secret - Server response: " + serverResponse;
-                    FireLogEvent(TDatasourceLogLevelEnum.dlesError, aMessage);
+                    FireLogEvent(TDatasourceLogLevelEnum.Error, aMessage);
                     throw new Exception(aMessage);
                 }
 
@@ -84,13 +84,13 @@ namespace BELMEVIODatasourceAssistPlanner
                 {
                     //403-Forbidden, client not allowed to retrieve any data
                     var aMessage = "Error querying phonebook: AssistPlanner returned 403-Forbidden, Please check your privileges in AssistPlanner. - Server response: " + serverResponse;
-                    FireLogEvent(TDatasourceLogLevelEnum.dlesError, aMessage);
+                    FireLogEvent(TDatasourceLogLevelEnum.Error, aMessage);
                     throw new Exception(aMessage);
                 }
                 else
                 {
                     var aMessage = "Error querying phonebook: " + webEx.Message;
-                    FireLogEvent(TDatasourceLogLevelEnum.dlesError, aMessage);
+                    FireLogEvent(TDatasourceLogLevelEnum.Error, aMessage);
                     throw new Exception(aMessage);
                 }
             }
@@ -99,7 +99,7 @@ namespace BELMEVIODatasourceAssistPlanner
                 // The inner message is appended because the wrapped exceptions from the
                 // WebException branch above carry none.
                 var aMessage = "Error querying phonebook: " + ex.Message + ". " + (ex.InnerException != null ? ex.InnerException.Message : "");
-                FireLogEvent(TDatasourceLogLevelEnum.dlesError, aMessage);
+                FireLogEvent(TDatasourceLogLevelEnum.Error, aMessage);
                 throw new Exception(aMessage);
             }
 
@@ -211,7 +211,7 @@ namespace BELMEVIODatasourceAssistPlanner
                 // seconds. At count 2 the 429 falls through to the 401 check and is rethrown.
                 if (HttpResponseTooManyRequests(webEx, ref retryAfter))
                 {
-                    FireLogEvent(TDatasourceLogLevelEnum.dlesWarning, "Rate limit error 429 at retreiving phonebook. Retry-After=" + (retryAfter.HasValue ? retryAfter.ToString() : ""));
+                    FireLogEvent(TDatasourceLogLevelEnum.Warning, "Rate limit error 429 at retreiving phonebook. Retry-After=" + (retryAfter.HasValue ? retryAfter.ToString() : ""));
 
                     //Wait and try again
                     if (aRateLimitExceededCount == 0 && retryAfter.HasValue && retryAfter > 0)
@@ -259,7 +259,7 @@ namespace BELMEVIODatasourceAssistPlanner
             {
                 Identifier = "Phone",
                 FieldLabel = "Phone",
-                FieldType = TDatasourceFieldTypeEnum.dsfPhone,
+                FieldType = TDatasourceFieldTypeEnum.PhoneNumber,
                 Disabled = false
             });
 
@@ -267,7 +267,7 @@ namespace BELMEVIODatasourceAssistPlanner
             {
                 Identifier = "PopUpUri",
                 FieldLabel = "PopUpUri",
-                FieldType = TDatasourceFieldTypeEnum.dsfPopUpUri,
+                FieldType = TDatasourceFieldTypeEnum.Uri,
                 Disabled = false
             });
 
@@ -275,7 +275,7 @@ namespace BELMEVIODatasourceAssistPlanner
             {
                 Identifier = "DisplayName",
                 FieldLabel = "DisplayName",
-                FieldType = TDatasourceFieldTypeEnum.dsfContactName,
+                FieldType = TDatasourceFieldTypeEnum.Name,
                 Disabled = false
             });
 
@@ -283,7 +283,7 @@ namespace BELMEVIODatasourceAssistPlanner
             {
                 Identifier = "RelationType",
                 FieldLabel = "RelationType",
-                FieldType = TDatasourceFieldTypeEnum.dsfString,
+                FieldType = TDatasourceFieldTypeEnum.String,
                 Disabled = false
             });
 
@@ -291,7 +291,7 @@ namespace BELMEVIODatasourceAssistPlanner
             {
                 Identifier = "ID",
                 FieldLabel = "ID",
-                FieldType = TDatasourceFieldTypeEnum.dsfString,
+                FieldType = TDatasourceFieldTypeEnum.String,
                 Disabled = false
             });
         }
@@ -416,7 +416,7 @@ namespace BELMEVIODatasourceAssistPlanner
                 {
                     //400-BadRequest
                     var msg = "Error querying token: Assistplanner returned 400-BadRequest. Please check client ID and client secret. - Server response: " + serverResponse;
-                    FireLogEvent(TDatasourceLogLevelEnum.dlesError, msg);
+                    FireLogEvent(TDatasourceLogLevelEnum.Error, msg);
                     throw new Exception(msg);
                 }
 
