@@ -134,7 +134,8 @@ public class TDatasourceNanny4All : TDatasourceBase
     protected void AddDatasourceRowsParents(int aRequestSize, List<string[]> aList)
     {
         // Stops when the batch reaches aRequestSize or the list ends; mParentIndex keeps the
-        // position between calls.
+        // position between calls. An empty list has no last entry to set the done flag below.
+        mParentsDone = mGetParentsResponse.data.Count == 0;
         while (mParentIndex < mGetParentsResponse.data.Count && aList.Count < aRequestSize)
         {
             var lData = mGetParentsResponse.data[mParentIndex];
