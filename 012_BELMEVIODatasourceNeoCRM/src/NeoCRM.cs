@@ -769,7 +769,7 @@ namespace BELMEVIODatasourceNeoCRM
                             ""jobId"": ""{0}"",
                             ""datas"": [
                                 {{
-                                    ""q"": ""select name,companyName,depart,phone,mobile,email,address,zipCode,whatsAppAccountPhoneNum,customItem159__c from lead limit {1},{2}""
+                                    ""q"": ""select id,name,companyName,depart,phone,mobile,email,address,zipCode,whatsAppAccountPhoneNum,customItem159__c from lead limit {1},{2}""
                                 }}
                             ]
                         }}
