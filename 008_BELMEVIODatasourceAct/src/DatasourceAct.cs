@@ -92,6 +92,11 @@ namespace BELMEVIODatasourceAct
         ///   Datasource settings, containing (custom) login information and server information
         /// </summary>
         private TActDatasourceSettings mSettings;
+
+        /// <summary>
+        ///   The data request being performed, whose repeat after a 401 must carry the new session ID
+        /// </summary>
+        private HttpWebRequest mRequest;
         
         /// <summary>
         ///   The main import function. Imports new data from the datasource.
@@ -143,8 +148,6 @@ namespace BELMEVIODatasourceAct
             {
                 // Log and exit
                 FireLogEvent(TDatasourceLogLevelEnum.Error, "Error querying contacts: " + aException.Message);
-                // Only a contacts failure sets Failed. A companies failure below logs and returns
-                // false without setting it.
                 Failed = true;
                 return false;
             }
@@ -172,8 +175,7 @@ namespace BELMEVIODatasourceAct
             {
                 // Log and exit
                 FireLogEvent(TDatasourceLogLevelEnum.Error, "Error querying companies: " + aException.Message);
-                // A false return ends the import rounds, and the contact rows already in aList
-                // stay in place.
+                Failed = true;
                 return false;
             }
 
@@ -195,9 +197,9 @@ namespace BELMEVIODatasourceAct
             // Execute Rest API to obtain new contacts
             var lHttpWebRequest = (HttpWebRequest)WebRequest.Create(mBaseApiUrl + "/act.web.api/api/contacts?$skip=" + mContactIndex + "&$top=100");
             // The session ID comes from Login and is sent as a bearer token. If Login runs again
-            // during a retry, later requests use the new ID, but this request has already been
-            // built with the old one.
+            // during a retry, PerformHttpRequestBeforeRepeat puts the new ID on this request.
             lHttpWebRequest.Headers["Authorization"] = "Bearer " + mSessionId;
+            mRequest = lHttpWebRequest;
             lHttpWebRequest.Method = "GET";
             lHttpWebRequest.Timeout = 60000;
             
@@ -325,9 +327,9 @@ namespace BELMEVIODatasourceAct
             // Execute Rest API to obtain new companies
             var lHttpWebRequest = (HttpWebRequest)WebRequest.Create(mBaseApiUrl + "/act.web.api/api/companies?$skip=" + mCompanyIndex + "&$top=100");
             // The session ID comes from Login and is sent as a bearer token. If Login runs again
-            // during a retry, later requests use the new ID, but this request has already been
-            // built with the old one.
+            // during a retry, PerformHttpRequestBeforeRepeat puts the new ID on this request.
             lHttpWebRequest.Headers["Authorization"] = "Bearer " + mSessionId;
+            mRequest = lHttpWebRequest;
             lHttpWebRequest.Method = "GET";
             lHttpWebRequest.Timeout = 60000;
             
@@ -637,8 +639,9 @@ namespace BELMEVIODatasourceAct
             // Check if the status code is unauthorized, in that case we can try to reauthenticate and try again (we've probably lost the session id)
             if (aResponseCode == HttpStatusCode.Unauthorized)
             {
-                // Do the login
+                // Do the login; the repeat is a copy of the request, so it takes the new session ID
                 Login();
+                mRequest.Headers["Authorization"] = "Bearer " + mSessionId;
 
                 // Return true if login passed, exiting with false will make PerformHttpRequest fail with the http response codes
                 return ! string.IsNullOrEmpty(mSessionId);
