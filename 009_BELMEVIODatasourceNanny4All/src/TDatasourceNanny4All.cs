@@ -236,7 +236,7 @@ public class TDatasourceNanny4All : TDatasourceBase
         }
 
         string lProtocol = lWebApiHost.StartsWith("https://") ? ""
-            : lWebApiHost.StartsWith("//") ? "https" : "https://";
+            : lWebApiHost.StartsWith("//") ? "https:" : "https://";
         // The trailing slash lets endpoint names be appended directly, as in "get-parents".
         mWebApiUrl = $"{lProtocol}{lWebApiHost}/";
 

@@ -18,7 +18,7 @@ namespace BELMEVIO.Tests
             TaskManagerHarness.ForgetIntegration(mIntegrationGuid);
         }
 
-        private object Settings(string aPassword = "p&ss=1") => new { UserName = mUserName, Password = aPassword, Domain = "demo.nanny4all.test/" };
+        private object Settings(string aPassword = "p&ss=1", string aDomain = "demo.nanny4all.test/") => new { UserName = mUserName, Password = aPassword, Domain = aDomain };
 
         private void PutIn(params object[] aParents)
         {
@@ -42,11 +42,11 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
-        public void ExportCompletesWithTheParentsNumbers()
+        public void ExportOfADomainWithoutSchemeCompletesWithTheParentsNumbers()
         {
             PutIn(new { id = 1, full_name = "Ann Smith", phone = "020 1234567" }, new { id = 3, full_name = "Bob Jones", phone = "06 12345678" });
 
-            var lExport = mHarness.Export(TaskManagerHarness.Task(cType, Settings(), TSchedulerAction.StartFull, mIntegrationGuid, new TDatasourceField[0]));
+            var lExport = mHarness.Export(TaskManagerHarness.Task(cType, Settings(aDomain: "//demo.nanny4all.test/web-api"), TSchedulerAction.StartFull, mIntegrationGuid, new TDatasourceField[0]));
 
             Assert.Null(lExport.Failed);
             Assert.Equal(2, lExport.CompletedCount);
