@@ -55,21 +55,28 @@ namespace BELMEVIO
     }
     protected string GetServerFilePath()
     {
-      uint loPid;
-      IntPtr loHandle = mPipeClientStream.SafePipeHandle.DangerousGetHandle();
-      if (GetNamedPipeServerProcessId(loHandle, out loPid))
+      try
       {
-        Process loProcess = Process.GetProcessById((int)loPid);
-        if (loProcess != null)
+        uint loPid;
+        IntPtr loHandle = mPipeClientStream.SafePipeHandle.DangerousGetHandle();
+        if (GetNamedPipeServerProcessId(loHandle, out loPid))
         {
-          return loProcess.MainModule.FileName;
+          Process loProcess = Process.GetProcessById((int)loPid);
+          if (loProcess != null)
+          {
+            return loProcess.MainModule.FileName;
+          }
+          else
+          {
+            return "";
+          }
         }
         else
         {
           return "";
         }
       }
-      else
+      catch
       {
         return "";
       }

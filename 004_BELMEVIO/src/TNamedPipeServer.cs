@@ -96,11 +96,13 @@ namespace BELMEVIO
     protected void EndReadCallBack(IAsyncResult aResult)
     {
       int lBytesRead = mPipeServerStream.EndRead(aResult);
-      if (lBytesRead > 0)
+      Info loInfo = (Info)aResult.AsyncState;
+      // In byte mode a message is all the client writes before it closes the connection
+      bool lByteMode = mPipeServerStream.ReadMode == PipeTransmissionMode.Byte;
+      if (lBytesRead > 0 || (lByteMode && loInfo.StringBuilder.Length > 0))
       {
-        Info loInfo = (Info)aResult.AsyncState;
         loInfo.StringBuilder.Append(Encoding.Unicode.GetString(loInfo.Buffer, 0, lBytesRead));
-        if (!mPipeServerStream.IsMessageComplete)
+        if (lByteMode ? lBytesRead > 0 : !mPipeServerStream.IsMessageComplete)
         {
           BeginRead(loInfo);
           return;
@@ -278,8 +280,16 @@ namespace BELMEVIO
           PipeAccessRights.Synchronize,
           AccessControlType.Allow);
         loPipeSecurity.AddAccessRule(loPipeAccessRule);
-        mPipeServerStream = new NamedPipeServerStream(mPipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message,
-                                                      PipeOptions.Asynchronous, Int32.MaxValue, Int32.MaxValue, loPipeSecurity);
+        try
+        {
+          mPipeServerStream = new NamedPipeServerStream(mPipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message,
+                                                        PipeOptions.Asynchronous, Int32.MaxValue, Int32.MaxValue, loPipeSecurity);
+        }
+        catch (PlatformNotSupportedException)
+        {
+          // No message mode and no pipe ACLs (Mono on Linux): byte mode, one message per connection (EndReadCallBack)
+          mPipeServerStream = new NamedPipeServerStream(mPipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        }
         mPipeServerStream.BeginWaitForConnection(WaitForConnectionCallBack, null);
       }
       catch (Exception loEx)

@@ -74,7 +74,10 @@ namespace BELMEVIO
           loStream.Close();
         }
 
-        WebResponse loWebResponse = loWebRequest.GetResponse();
+        // the connection is handed back only when the response is closed
+        using (WebResponse loWebResponse = loWebRequest.GetResponse())
+        {
+        }
       }
       catch (WebException loEx)
       {

@@ -155,8 +155,9 @@ namespace BELMEVIO
         }
 
         /// <summary>
-        /// Cancels every running instance with the given integration guid, not just one. It raises
-        /// a cancelling event for each, and the subscribers run while the lock is held.
+        /// Cancels every running instance with the given integration guid (every running instance when
+        /// aFerbCancelTasksParams is null), not just one. It raises a cancelling event for each, and the
+        /// subscribers run while the lock is held.
         /// </summary>
         public void CancelTask(TFerbCancelTasksParams aFerbCancelTasksParams)
         {
@@ -164,7 +165,7 @@ namespace BELMEVIO
             {
                 foreach (IDatasource lDatasource in mCurrentDatasources)
                 {
-                    if (lDatasource.IntegrationGuid == aFerbCancelTasksParams.IntegrationGuid)
+                    if (aFerbCancelTasksParams == null || lDatasource.IntegrationGuid == aFerbCancelTasksParams.IntegrationGuid)
                     {
                         lDatasource.Cancel();
                         FireDatasourceCancellingEvent(lDatasource.Reference, lDatasource.IntegrationGuid);
@@ -514,9 +515,17 @@ namespace BELMEVIO
             // lPurge is taken from the requested action, before the rewrite below. So an
             // Incremental request that gets rewritten to FullUpdate still has lPurge false.
             bool lPurge = aSchedulerUpdateTask.ActionId == TDatasourceSchedulerAction.FullUpdateWithPurge || aSchedulerUpdateTask.ActionId == TDatasourceSchedulerAction.FullUpdate;
-            TDatasourceConfiguration lDatasourceConfiguration = GetDatasourceConfiguration(aSchedulerUpdateTask.DatasourceType);
+            TDatasourceConfiguration lDatasourceConfiguration = null;
+            try
+            {
+                lDatasourceConfiguration = GetDatasourceConfiguration(aSchedulerUpdateTask.DatasourceType);
+            }
+            catch (Exception e)
+            {
+                FireLogEvent(TLogLevelEnum.Error, "ThreadAddTaskExport config.json lookup failed: " + e.Message);
+            }
             // GetDllInstance returns null for a null configuration, so an unknown DatasourceType
-            // ends in the "Instance is null" log below.
+            // or a failed lookup ends in the "Instance is null" log below.
             IDatasource lDatasource = GetDllInstance(lDatasourceConfiguration);
             if (lDatasource != null)
             {

@@ -1,0 +1,82 @@
+// Stands in for the token service that the plug-in base's CrmPost/CrmGet reach (BravaLor.Datasource2,
+// TDatasourceBase.Http.cs), bearer = the service's security token (401 otherwise):
+//   POST https://crm.velvovik.com/api/<product>/tokens  JSON body as the plug-in builds it, e.g.
+//        {refresh_token}, {RefreshToken, Region}, {domain, code}: a body holding (as any of its values) a
+//        refresh token put in for the product is answered {AccessToken (new), RefreshToken, AccessTokenExpiresIn,
+//        and the extra fields put in with it}; any other body 401.
+//   GET  https://crm.velvovik.com/api/<product>/apikey  -> the object put in for the product, 404 without one.
+// Control: POST /_control/crm/{product}/tokens {RefreshToken, AccessTokenExpiresIn?, ...extra answer fields}
+//          POST /_control/crm/{product}/apikey {...}
+// A product's handler checks its bearer with TCrmTokenService.IsAccessToken(product, token).
+
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+
+namespace WebApis
+{
+    public class TCrmTokenService : IStandIn
+    {
+        private static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, JsonObject>> sRefreshTokens = new ConcurrentDictionary<string, ConcurrentDictionary<string, JsonObject>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, string> sAccessTokens = new ConcurrentDictionary<string, string>();
+        private static readonly ConcurrentDictionary<string, JsonObject> sApiKeys = new ConcurrentDictionary<string, JsonObject>(StringComparer.OrdinalIgnoreCase);
+
+        public string Name => "crm";
+        public string[] Hosts => new[] { "crm.velvovik.com" };
+
+        /// <summary>True when the token service handed out aAccessToken for aProduct.</summary>
+        public static bool IsAccessToken(string aProduct, string aAccessToken)
+        {
+            return aAccessToken != null && sAccessTokens.TryGetValue(aAccessToken, out string lProduct) && string.Equals(lProduct, aProduct, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public void MapApi(IEndpointRouteBuilder aApi)
+        {
+            aApi.MapPost("/api/{aProduct}/tokens", async (string aProduct, HttpRequest aRequest) =>
+            {
+                if (TSignInService.TenantOfToken(aRequest) == null)
+                {
+                    return Results.Json(new { Error = "Unauthorized" }, statusCode: 401);
+                }
+                JsonObject lBody = await TStandIn.ReadJson(aRequest);
+                HashSet<string> lValues = lBody.Select(p => p.Value is JsonValue lValue && lValue.TryGetValue(out string lText) ? lText : null).Where(v => v != null).ToHashSet();
+                JsonObject lGrant = sRefreshTokens.GetValueOrDefault(aProduct)?.Values.FirstOrDefault(g => lValues.Contains((string)g["RefreshToken"]));
+                if (lGrant == null)
+                {
+                    TStandIn.Print(Name, aProduct + ": token request refused, no known refresh token in " + lBody.ToJsonString());
+                    return Results.Json(new { Error = "invalid_grant" }, statusCode: 401);
+                }
+                JsonObject lAnswer = (JsonObject)lGrant.DeepClone();
+                lAnswer["AccessToken"] = aProduct + "-" + Guid.NewGuid().ToString("N");
+                lAnswer["AccessTokenExpiresIn"] = lGrant["AccessTokenExpiresIn"]?.DeepClone() ?? 3600;
+                sAccessTokens[(string)lAnswer["AccessToken"]] = aProduct;
+                TStandIn.Print(Name, aProduct + ": access token handed out for refresh token " + (string)lGrant["RefreshToken"]);
+                return Results.Json(lAnswer);
+            });
+            aApi.MapGet("/api/{aProduct}/apikey", (string aProduct, HttpRequest aRequest) =>
+            {
+                if (TSignInService.TenantOfToken(aRequest) == null)
+                {
+                    return Results.Json(new { Error = "Unauthorized" }, statusCode: 401);
+                }
+                return sApiKeys.TryGetValue(aProduct, out JsonObject lKey) ? Results.Json(lKey) : Results.NotFound(new { Error = "No API key for " + aProduct });
+            });
+        }
+
+        public void MapControl(IEndpointRouteBuilder aControl)
+        {
+            aControl.MapPost("/{aProduct}/tokens", async (string aProduct, HttpRequest aRequest) =>
+            {
+                JsonObject lGrant = await TStandIn.ReadJson(aRequest);
+                sRefreshTokens.GetOrAdd(aProduct, _ => new ConcurrentDictionary<string, JsonObject>())[(string)lGrant["RefreshToken"] ?? ""] = lGrant;
+                TStandIn.Print(Name, aProduct + ": refresh token " + (string)lGrant["RefreshToken"] + " put in");
+                return Results.Json(new { Product = aProduct });
+            });
+            aControl.MapPost("/{aProduct}/apikey", async (string aProduct, HttpRequest aRequest) =>
+            {
+                sApiKeys[aProduct] = await TStandIn.ReadJson(aRequest);
+                TStandIn.Print(Name, aProduct + ": API key put in");
+                return Results.Json(new { Product = aProduct });
+            });
+        }
+    }
+}
