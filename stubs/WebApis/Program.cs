@@ -10,7 +10,8 @@
 //  Records are put in and read back through control routes on the stand-in's own address:
 //  http://127.0.0.1:<port>/_control/<Name>/...  Every answer is computed from those records.
 //
-// Start: dotnet stubs/WebApis/bin/Debug/WebApis.dll [--port 18080]   (--port 0: any free port)
+// Start: dotnet stubs/WebApis/bin/Debug/WebApis.dll [--port 18080] [--parent <pid>]
+//        (--port 0: any free port; --parent: ends when that process has ended, e.g. the test run)
 // The first line printed is "Listening on http://127.0.0.1:<port>"; then one line per call and per change.
 //
 // Adding a product (one file per product): add Handlers/<Product>.cs with a class that implements IStandIn
@@ -26,6 +27,7 @@
 // tells whether a product's access token was handed out by the token service.
 
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -118,8 +120,36 @@ namespace WebApis
                     _ = Task.Run(() => Serve(lClient));
                 }
             });
+            int lParent = Array.IndexOf(aArgs, "--parent");
+            if (lParent >= 0 && lParent + 1 < aArgs.Length)
+            {
+                int lParentId = int.Parse(aArgs[lParent + 1]);
+                _ = Task.Run(async () =>
+                {
+                    while (Running(lParentId))
+                    {
+                        await Task.Delay(1000);
+                    }
+                    lApplication.Lifetime.StopApplication();
+                });
+            }
             // Ctrl+C or SIGTERM ends the program
             await lApplication.WaitForShutdownAsync();
+        }
+
+        private static bool Running(int aProcessId)
+        {
+            try
+            {
+                using (Process lProcess = Process.GetProcessById(aProcessId))
+                {
+                    return !lProcess.HasExited;
+                }
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
 
         /// <summary>One proxy connection: a CONNECT tunnel is decrypted first; then the bytes go to the application and back.</summary>

@@ -13,7 +13,7 @@ namespace BELMEVIO.Tests
     /// The web API stand-in (stubs/WebApis) for the whole test run: started once on a free port, its CA
     /// trusted for Mono (cert-sync --user), and http_proxy/https_proxy of this process pointed at it, so that
     /// every web call of the service and the plug-ins reaches it. Control calls go to it directly. What it
-    /// prints goes to webapis.log beside the tests.
+    /// prints goes to webapis.log beside the tests; it ends when the test process has ended.
     /// </summary>
     public static class WebApisStandIn
     {
@@ -67,7 +67,7 @@ namespace BELMEVIO.Tests
             Process lProcess = new Process
             {
                 StartInfo = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                    "\"" + Path.Combine(lRoot, "stubs", "WebApis", "bin", "Debug", "WebApis.dll") + "\" --port 0")
+                    "\"" + Path.Combine(lRoot, "stubs", "WebApis", "bin", "Debug", "WebApis.dll") + "\" --port 0 --parent " + Process.GetCurrentProcess().Id)
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true
