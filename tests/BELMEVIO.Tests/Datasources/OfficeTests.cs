@@ -21,12 +21,8 @@ namespace BELMEVIO.Tests
 
         public OfficeTests()
         {
-            string lUsername = Guid.NewGuid().ToString("N") + "@tenant.test";
-            WebApisStandIn.Post("signin/users", new { Username = lUsername, Password = "pw" });
             WebApisStandIn.Post("crm/office/tokens", new { RefreshToken = mRefreshToken });
-            string lAnswer = new WebClient { Headers = { [HttpRequestHeader.ContentType] = "application/json" } }
-                .UploadString("https://signin.velvovik.com/api/signin", JsonConvert.SerializeObject(new { Username = lUsername, Password = "pw" }));
-            mHarness = new TaskManagerHarness((string)JObject.Parse(lAnswer)["SecurityToken"]);
+            mHarness = new TaskManagerHarness(WebApisStandIn.SignedInSecurityToken());
         }
 
         public void Dispose()

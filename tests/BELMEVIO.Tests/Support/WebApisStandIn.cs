@@ -31,6 +31,16 @@ namespace BELMEVIO.Tests
             return Call("POST", aControlPath, aBody);
         }
 
+        /// <summary>Signs a new user of a new tenant in at the sign-in stand-in and returns its security token.</summary>
+        public static string SignedInSecurityToken()
+        {
+            string lUsername = Guid.NewGuid().ToString("N") + "@tenant.test";
+            Post("signin/users", new { Username = lUsername, Password = "pw" });
+            string lAnswer = new WebClient { Headers = { [HttpRequestHeader.ContentType] = "application/json" } }
+                .UploadString("https://signin.velvovik.com/api/signin", JsonConvert.SerializeObject(new { Username = lUsername, Password = "pw" }));
+            return (string)JObject.Parse(lAnswer)["SecurityToken"];
+        }
+
         private static JToken Call(string aMethod, string aControlPath, object aBody)
         {
             HttpWebRequest lRequest = (HttpWebRequest)WebRequest.Create(Address + "/_control/" + aControlPath);
