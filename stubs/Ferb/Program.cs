@@ -1,3 +1,4 @@
+// Stand-in for the desktop client "Ferb": runs TFerb (TFerb.cs) and sends it the commands typed one a line.
 using System;
 using System.Security.Principal;
 using Newtonsoft.Json.Linq;
