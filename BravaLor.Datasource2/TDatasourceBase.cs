@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
 using BravaLor.GeneralLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -340,19 +339,10 @@ namespace BravaLor.Datasource2
             throw new Exception(aMessage);
         }
 
-        /// <summary>
-        /// True for text without letters that has more than 7 digits making up over half of it, or that
-        /// starts with + and has 9 to 15 digits.
-        /// </summary>
+        /// <summary>The phone-number heuristic of TDatasourceSupport.IsPhoneNumber.</summary>
         protected static bool IsPhoneNumber(string aValue)
         {
-            if (string.IsNullOrEmpty(aValue) || Regex.IsMatch(aValue, "[a-zA-Z]"))
-            {
-                return false;
-            }
-            int lDigits = aValue.Count(char.IsDigit);
-            int lPercentage = (int)Math.Round(100d * lDigits / aValue.Length);
-            return (lDigits > 7 && lPercentage > 50) || (aValue.StartsWith("+") && lDigits > 8 && lDigits <= 15);
+            return TDatasourceSupport.IsPhoneNumber(aValue);
         }
 
         /// <summary>Used only in nameof() for the usual column names.</summary>

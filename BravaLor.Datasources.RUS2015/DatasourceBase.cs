@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using BravaLor.Datasources.RUS2015.Events;
 using BravaLor.Datasources.RUS2015.Exceptions;
 using BravaLor.Datasources.RUS2015.Interface;
@@ -177,17 +176,10 @@ namespace BravaLor.Datasources.RUS2015
             OnEndpointProgressInfo?.Invoke(this, new DatasourceEndpointProgressInfoEventArgs { Progress = Progress, TotalRecords = TotalRecords });
         }
 
-        /// <summary>
-        /// False with any letter; otherwise true for more than 7 digits making up over half of the text,
-        /// or a leading + with 9 to 15 digits.
-        /// </summary>
+        /// <summary>The phone-number heuristic of BravaLor.Datasource2.TDatasourceSupport.IsPhoneNumber.</summary>
         protected bool IsPhoneNumber(string Value)
         {
-            if (string.IsNullOrEmpty(Value) || Regex.IsMatch(Value, "[a-zA-Z]")) return false;
-
-            int lDigits = Regex.Matches(Value, "[0-9]").Count;
-            int lPercentage = (int)Math.Round(100d * lDigits / Value.Length);
-            return (lDigits > 7 && lPercentage > 50) || (Value.StartsWith("+") && lDigits > 8 && lDigits <= 15);
+            return BravaLor.Datasource2.TDatasourceSupport.IsPhoneNumber(Value);
         }
 
         /// <summary>True when at least 10% of the records hold a phone number in the named property.</summary>

@@ -5,8 +5,6 @@ using System.Security.Cryptography;
 using System.Text;
 using BravaLor.Datasource2;
 using Microsoft.Win32;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BELMEVIO.Tests

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using BravaLor.Datasource2;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BELMEVIO.Tests
