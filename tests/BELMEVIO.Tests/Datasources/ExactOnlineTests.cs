@@ -82,6 +82,23 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
+        public void DefaultLayoutGivesOneRowPerNumberWithItsOwnFields()
+        {
+            PutIn(8, "Noord BV", new object[] { new { ID = "c1", FullName = "Ann Smith", Phone = "020 6000001", Mobile = "06 12345678" } }, new object[] { new { ID = "a1", Name = "Acme", Phone = "020 7654321" } }, true);
+
+            var (lResult, lFailReason) = mHarness.GetData(cType, new { ServerUrl = mServerUrl, AuthorizationCode = mCode });
+
+            Assert.Equal("", lFailReason);
+            Assert.Equal(new[] { "Identifier", "DisplayName", "Type", "PhoneNumber", "PhoneLabel", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.Equal(new[] { "c1", "Ann Smith", "Contact", "020 6000001", "Phone", mServerUrl + "/docs/CrmContactCard.aspx?Id=c1&_Division_=8" }, lResult.DatasourceRows[0]);
+
+            var lExport = mHarness.Export(TaskManagerHarness.Task(cType, new { ServerUrl = mServerUrl, RefreshToken = "stored", Divisions = "8" }, TSchedulerAction.StartFull, mIntegrationGuid, new TDatasourceField[0]));
+
+            Assert.Null(lExport.Failed);
+            Assert.Equal(new[] { "+31206000001", "+31207654321", "+31612345678" }, lExport.Added.Select(r => r.Number).OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
         public void ServersGivesTheServerList()
         {
             var (lResult, lError) = mHarness.GetInfo(cType, "Servers");
