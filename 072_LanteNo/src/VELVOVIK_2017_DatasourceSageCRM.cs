@@ -181,75 +181,54 @@ namespace LanteNo
 
 			// Query phone links
 			WebReferenceSageCRM.queryrecordresult lLinkQueryResults = mSageWebService.queryrecord("PLink_RecordID,PLink_PhoneId,PLink_LinkId", "(PLink_EntityID = 5) and (PLink_Deleted IS NULL) and (PLink_Type != 'Fax')", "PhoneLink", "");
-			while (lLinkQueryResults != null) {
-				foreach (var lLinkQueryResultRow in lLinkQueryResults.records) {
-					// Get Company ID and Phone ID from row
-					string lCompanyId = lLinkQueryResultRow.records[0].value ?? "";
-					string lPhoneId = lLinkQueryResultRow.records[1].value ?? "";
-					if (!string.IsNullOrEmpty(lCompanyId) && !string.IsNullOrEmpty(lPhoneId)) {
-						// Add the contact to the list, we also want to add the contact ID (company id or person id)
-						lSageContacts.Add(new SageContactRecord() {
-							EntityId = lCompanyId,
-							PhoneId = lPhoneId
-						});
-						// Add to filters
-						lCompanyFilter = (string.IsNullOrEmpty(lCompanyFilter) ? "" : lCompanyFilter + " OR ");
-						// Single quotes are doubled so an id cannot end the quoted literal early. The
-						// ids are ORed into a single filter, so one query returns every linked
-						// company.
-						lCompanyFilter = lCompanyFilter + "(comp_companyid='" + lCompanyId.Replace("'", "''") + "')";
-						lPhoneFilter = (string.IsNullOrEmpty(lPhoneFilter) ? "" : lPhoneFilter + " OR ");
-						lPhoneFilter = lPhoneFilter + "(phon_phoneid='" + lPhoneId.Replace("'", "''") + "')";
-					}
-				}
-				if (lLinkQueryResults.more) {
-					lLinkQueryResults = mSageWebService.nextqueryrecord();
-				} else {
-					lLinkQueryResults = null;
+			foreach (var lLinkQueryResultRow in AllRecords(lLinkQueryResults)) {
+				// Get Company ID and Phone ID from row
+				string lCompanyId = lLinkQueryResultRow.records[0].value ?? "";
+				string lPhoneId = lLinkQueryResultRow.records[1].value ?? "";
+				if (!string.IsNullOrEmpty(lCompanyId) && !string.IsNullOrEmpty(lPhoneId)) {
+					// Add the contact to the list, we also want to add the contact ID (company id or person id)
+					lSageContacts.Add(new SageContactRecord() {
+						EntityId = lCompanyId,
+						PhoneId = lPhoneId
+					});
+					// Add to filters
+					lCompanyFilter = (string.IsNullOrEmpty(lCompanyFilter) ? "" : lCompanyFilter + " OR ");
+					// Single quotes are doubled so an id cannot end the quoted literal early. The
+					// ids are ORed into a single filter, so one query returns every linked
+					// company.
+					lCompanyFilter = lCompanyFilter + "(comp_companyid='" + lCompanyId.Replace("'", "''") + "')";
+					lPhoneFilter = (string.IsNullOrEmpty(lPhoneFilter) ? "" : lPhoneFilter + " OR ");
+					lPhoneFilter = lPhoneFilter + "(phon_phoneid='" + lPhoneId.Replace("'", "''") + "')";
 				}
 			}
 
 			// Query ALL our collected company Id's to get their names
 			WebReferenceSageCRM.queryrecordresult lCompanyResults = mSageWebService.queryrecord("comp_companyid, comp_name", lCompanyFilter, "company", "");
-			while (lCompanyResults != null) {
-				foreach (var lCompanyRow in lCompanyResults.records) {
-					string companyId = lCompanyRow.records[0].value ?? "";
-					string cname = lCompanyRow.records[1].value ?? "";
-					// Add entity name to our list of contacts
-					foreach (SageContactRecord sContact in lSageContacts) {
-						if (sContact.EntityId == companyId) {
-							sContact.EntityName = cname;
-						}
+			foreach (var lCompanyRow in AllRecords(lCompanyResults)) {
+				string companyId = lCompanyRow.records[0].value ?? "";
+				string cname = lCompanyRow.records[1].value ?? "";
+				// Add entity name to our list of contacts
+				foreach (SageContactRecord sContact in lSageContacts) {
+					if (sContact.EntityId == companyId) {
+						sContact.EntityName = cname;
 					}
-				}
-				if (lCompanyResults.more) {
-					lCompanyResults = mSageWebService.nextqueryrecord();
-				} else {
-					lCompanyResults = null;
 				}
 			}
 
 			// Query ALL our collected phone Id's to get their numbers
 			WebReferenceSageCRM.queryrecordresult lPhoneResults = mSageWebService.queryrecord("Phon_PhoneId, Phon_Number, Phon_AreaCode, Phon_CountryCode", lPhoneFilter, "Phone", "");
-			while (lPhoneResults != null) {
-				foreach (var lPhoneRow in lPhoneResults.records) {
-					// Read the number and add it to all the contacts
-					string phonId = lPhoneRow.records[0].value ?? "";
-					// The parts are joined as country code, area code, then number, with no
-					// separators. A null part adds nothing, so "44", "20" and "5550100" give
-					// "44205550100", and a missing area code gives "445550100".
-					string phonNumber = lPhoneRow.records[3].value + lPhoneRow.records[2].value + lPhoneRow.records[1].value;
-					// Add phone number to our list of contacts
-					foreach (SageContactRecord sContact in lSageContacts) {
-						if (sContact.PhoneId == phonId) {
-							sContact.PhoneNumber = phonNumber;
-						}
+			foreach (var lPhoneRow in AllRecords(lPhoneResults)) {
+				// Read the number and add it to all the contacts
+				string phonId = lPhoneRow.records[0].value ?? "";
+				// The parts are joined as country code, area code, then number, with no
+				// separators. A null part adds nothing, so "44", "20" and "5550100" give
+				// "44205550100", and a missing area code gives "445550100".
+				string phonNumber = lPhoneRow.records[3].value + lPhoneRow.records[2].value + lPhoneRow.records[1].value;
+				// Add phone number to our list of contacts
+				foreach (SageContactRecord sContact in lSageContacts) {
+					if (sContact.PhoneId == phonId) {
+						sContact.PhoneNumber = phonNumber;
 					}
-				}
-				if (lPhoneResults.more) {
-					lPhoneResults = mSageWebService.nextqueryrecord();
-				} else {
-					lPhoneResults = null;
 				}
 			}
 
@@ -303,75 +282,54 @@ namespace LanteNo
 
 			// Query phone links
 			WebReferenceSageCRM.queryrecordresult lLinkQueryResults = mSageWebService.queryrecord("PLink_RecordID,PLink_PhoneId,PLink_LinkId", "(PLink_EntityID = 13) and (PLink_Deleted IS NULL) and (PLink_Type != 'Fax')", "PhoneLink", "");
-			while (lLinkQueryResults != null) {
-				foreach (var lLinkQueryResultRow in lLinkQueryResults.records) {
-					// Get Person ID and Phone ID from row
-					string lPersonId = lLinkQueryResultRow.records[0].value ?? "";
-					string lPhoneId = lLinkQueryResultRow.records[1].value ?? "";
-					if (!string.IsNullOrEmpty(lPersonId) && !string.IsNullOrEmpty(lPhoneId)) {
-						// Add the contact to the list, we also want to add the contact ID (company id or person id)
-						lSageContacts.Add(new SageContactRecord() {
-							EntityId = lPersonId,
-							PhoneId = lPhoneId
-						});
-						// Add to filters
-						lPersonFilter = (string.IsNullOrEmpty(lPersonFilter) ? "" : lPersonFilter + " OR ");
-						lPersonFilter = lPersonFilter + "(pers_personid='" + lPersonId.Replace("'", "''") + "')";
-						lPhoneFilter = (string.IsNullOrEmpty(lPhoneFilter) ? "" : lPhoneFilter + " OR ");
-						lPhoneFilter = lPhoneFilter + "(phon_phoneid='" + lPhoneId.Replace("'", "''") + "')";
-					}
-				}
-				if (lLinkQueryResults.more) {
-					lLinkQueryResults = mSageWebService.nextqueryrecord();
-				} else {
-					lLinkQueryResults = null;
+			foreach (var lLinkQueryResultRow in AllRecords(lLinkQueryResults)) {
+				// Get Person ID and Phone ID from row
+				string lPersonId = lLinkQueryResultRow.records[0].value ?? "";
+				string lPhoneId = lLinkQueryResultRow.records[1].value ?? "";
+				if (!string.IsNullOrEmpty(lPersonId) && !string.IsNullOrEmpty(lPhoneId)) {
+					// Add the contact to the list, we also want to add the contact ID (company id or person id)
+					lSageContacts.Add(new SageContactRecord() {
+						EntityId = lPersonId,
+						PhoneId = lPhoneId
+					});
+					// Add to filters
+					lPersonFilter = (string.IsNullOrEmpty(lPersonFilter) ? "" : lPersonFilter + " OR ");
+					lPersonFilter = lPersonFilter + "(pers_personid='" + lPersonId.Replace("'", "''") + "')";
+					lPhoneFilter = (string.IsNullOrEmpty(lPhoneFilter) ? "" : lPhoneFilter + " OR ");
+					lPhoneFilter = lPhoneFilter + "(phon_phoneid='" + lPhoneId.Replace("'", "''") + "')";
 				}
 			}
 
 			// Query ALL our collected person Id's to get their names
 			WebReferenceSageCRM.queryrecordresult lPersonResults = mSageWebService.queryrecord("pers_personid, pers_firstname, pers_lastname", lPersonFilter, "person", "");
-			while (lPersonResults != null) {
-				foreach (var lPersonRow in lPersonResults.records) {
-					string personId = lPersonRow.records[0].value ?? "";
-					string fName = lPersonRow.records[1].value ?? "";
-					string lName = lPersonRow.records[2].value ?? "";
-					// Add entity name to our list of contacts
-					foreach (SageContactRecord sContact in lSageContacts) {
-						if (sContact.EntityId == personId) {
-							// If either part is empty, the name is the other part alone, and it is ""
-							// when both are empty. "Ann" with no last name gives "Ann", and "Ann" plus
-							// "Lee" gives "Ann Lee".
-							sContact.EntityName = string.IsNullOrEmpty(fName) ?
-								                      (string.IsNullOrEmpty(lPersonRow.records[2].value) ? "" : lName) :
-								                      (string.IsNullOrEmpty(lPersonRow.records[2].value) ? fName : fName + " " + lName);
-						}
+			foreach (var lPersonRow in AllRecords(lPersonResults)) {
+				string personId = lPersonRow.records[0].value ?? "";
+				string fName = lPersonRow.records[1].value ?? "";
+				string lName = lPersonRow.records[2].value ?? "";
+				// Add entity name to our list of contacts
+				foreach (SageContactRecord sContact in lSageContacts) {
+					if (sContact.EntityId == personId) {
+						// If either part is empty, the name is the other part alone, and it is ""
+						// when both are empty. "Ann" with no last name gives "Ann", and "Ann" plus
+						// "Lee" gives "Ann Lee".
+						sContact.EntityName = string.IsNullOrEmpty(fName) ?
+							                      (string.IsNullOrEmpty(lPersonRow.records[2].value) ? "" : lName) :
+							                      (string.IsNullOrEmpty(lPersonRow.records[2].value) ? fName : fName + " " + lName);
 					}
-				}
-				if (lPersonResults.more) {
-					lPersonResults = mSageWebService.nextqueryrecord();
-				} else {
-					lPersonResults = null;
 				}
 			}
 
 			// Query ALL our collected phone Id's to get their numbers
 			WebReferenceSageCRM.queryrecordresult lPhoneResults = mSageWebService.queryrecord("Phon_PhoneId, Phon_Number, Phon_AreaCode, Phon_CountryCode", lPhoneFilter, "Phone", "");
-			while (lPhoneResults != null) {
-				foreach (var lPhoneRow in lPhoneResults.records) {
-					// Read the number and add it to all the contacts
-					string phonId = lPhoneRow.records[0].value ?? "";
-					string phonNumber = lPhoneRow.records[3].value + lPhoneRow.records[2].value + lPhoneRow.records[1].value;
-					// Add phone number to our list of contacts
-					foreach (SageContactRecord sContact in lSageContacts) {
-						if (sContact.PhoneId == phonId) {
-							sContact.PhoneNumber = phonNumber;
-						}
+			foreach (var lPhoneRow in AllRecords(lPhoneResults)) {
+				// Read the number and add it to all the contacts
+				string phonId = lPhoneRow.records[0].value ?? "";
+				string phonNumber = lPhoneRow.records[3].value + lPhoneRow.records[2].value + lPhoneRow.records[1].value;
+				// Add phone number to our list of contacts
+				foreach (SageContactRecord sContact in lSageContacts) {
+					if (sContact.PhoneId == phonId) {
+						sContact.PhoneNumber = phonNumber;
 					}
-				}
-				if (lPhoneResults.more) {
-					lPhoneResults = mSageWebService.nextqueryrecord();
-				} else {
-					lPhoneResults = null;
 				}
 			}
 
@@ -385,6 +343,20 @@ namespace LanteNo
 			}
 		}
 
+
+		/// <summary>
+		/// The records of a query and of its following pages (nextqueryrecord while more), read as
+		/// they are enumerated. Each must be read to its end before the session's next query.
+		/// </summary>
+		protected IEnumerable<WebReferenceSageCRM.crmrecord> AllRecords(WebReferenceSageCRM.queryrecordresult aResults)
+		{
+			while (aResults != null) {
+				foreach (var lRecord in aResults.records) {
+					yield return lRecord;
+				}
+				aResults = aResults.more ? mSageWebService.nextqueryrecord() : null;
+			}
+		}
 
 		protected void QueryCompanies()
 		{
