@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -107,7 +108,11 @@ namespace BELMEVIO.Tests
 
             public TStatusServer(params int[] aStatuses)
             {
-                int lPort = new Random().Next(20000, 40000);
+                // a port the system hands out as free, not a random one that another socket may hold
+                TcpListener lFree = new TcpListener(IPAddress.Loopback, 0);
+                lFree.Start();
+                int lPort = ((IPEndPoint)lFree.LocalEndpoint).Port;
+                lFree.Stop();
                 Url = "http://127.0.0.1:" + lPort + "/";
                 mListener.Prefixes.Add(Url);
                 mListener.Start();

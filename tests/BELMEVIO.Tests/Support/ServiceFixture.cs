@@ -65,7 +65,9 @@ namespace BELMEVIO.Tests
         }
     }
 
-    [CollectionDefinition("Service")]
+    // run alone, after the other classes: the service posts progress with a timeout of one second, which a
+    // machine busy with the parallel test classes can overrun, and the post is then lost
+    [CollectionDefinition("Service", DisableParallelization = true)]
     public class ServiceCollection : ICollectionFixture<ServiceFixture>
     {
     }
