@@ -65,9 +65,7 @@ namespace BELMEVIO.Tests
         }
     }
 
-    // run alone, after the other classes: the service posts progress with a timeout of one second, which a
-    // machine busy with the parallel test classes can overrun, and the post is then lost
-    [CollectionDefinition("Service", DisableParallelization = true)]
+    [CollectionDefinition("Service")]
     public class ServiceCollection : ICollectionFixture<ServiceFixture>
     {
     }

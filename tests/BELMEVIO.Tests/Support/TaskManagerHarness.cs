@@ -6,6 +6,12 @@ using System.Threading;
 using BravaLor.Datasource2;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Xunit;
+
+// one test at a time: with test classes in parallel, Mono 6.8 was seen to end the test process with a SIGSEGV in
+// its metadata reader (mono_metadata_decode_row_col) as they loaded their plug-ins at the same moment, and the
+// service's progress post (one second's timeout) to be lost on the busy machine
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BELMEVIO.Tests
 {
