@@ -651,6 +651,12 @@ namespace BELMEVIO
                     mTempFolderPath = Path.Combine(Path.GetTempPath(), string.Format("upload-{0}", Guid.NewGuid()));
                     Directory.CreateDirectory(mTempFolderPath);
 
+                    mCompleted = false;
+                    mCancelled = false;
+                    mFailed = false;
+                    mPhoneNumberRecords = new HashSet<TBulkInsertRecord>();
+                    mPhoneNumberRecordFiles = new List<TDatasourceBulkInsertFileInfo>();
+
                     try
                     {
                         mInstance.Export(aRequest);
@@ -762,7 +768,7 @@ namespace BELMEVIO
                 catch (DatasourceException anException)
                 {
                     // Rethrow the first inner exception. GetData failed means there is no point in rethrowing the exceptions generated from it
-                    throw anException.InnerException;
+                    throw anException.InnerException ?? anException;
                 }
             }
             else
@@ -783,7 +789,7 @@ namespace BELMEVIO
                 catch (DatasourceException anException)
                 {
                     // Rethrow the first inner exception. GetInfo failed means there is no point in rethrowing the exceptions generated from it
-                    throw anException.InnerException;
+                    throw anException.InnerException ?? anException;
                 }
             }
             else
@@ -826,8 +832,7 @@ namespace BELMEVIO
 
         #region Properties
         /// <summary>
-        /// These flags are never reset, so they carry over if Export is called again on the same
-        /// instance.
+        /// These flags are reset at the start of each export run on this instance.
         /// </summary>
         private bool mCompleted = false;
         private bool mCancelled = false;
