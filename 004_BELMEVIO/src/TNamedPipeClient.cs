@@ -114,6 +114,7 @@ namespace BELMEVIO
       try
       {
         TaskCompletionSource<TNamedPipeClientTaskResult> task = new TaskCompletionSource<TNamedPipeClientTaskResult>();
+        bool loSuccess = false;
         if (mPipeClientStream.IsConnected)
         {
           string loPath = this.GetServerFilePath();
@@ -147,6 +148,7 @@ namespace BELMEVIO
               try
               {
                 mPipeClientStream.Write(loMediumMessage, 0, loMediumMessage.Length);
+                loSuccess = true;
               }
               catch (Exception E)
               {
@@ -155,12 +157,13 @@ namespace BELMEVIO
             }
           }
         }
+        task.TrySetResult(new TNamedPipeClientTaskResult { IsSuccess = loSuccess });
         return task.Task;
       }
       catch (Exception loEx)
       {
         this.FireLogEvent(TLogLevelEnum.Warning, string.Format("Exception in SendMessage() message={0}", loEx.Message));
-        return null;
+        return Task.FromResult(new TNamedPipeClientTaskResult { IsSuccess = false, ErrorMessage = loEx.Message });
       }
     }
 
