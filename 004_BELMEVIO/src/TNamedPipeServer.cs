@@ -95,7 +95,20 @@ namespace BELMEVIO
 
     protected void EndReadCallBack(IAsyncResult aResult)
     {
-      int lBytesRead = mPipeServerStream.EndRead(aResult);
+      int lBytesRead;
+      try
+      {
+        lBytesRead = mPipeServerStream.EndRead(aResult);
+      }
+      catch (Exception loEx)
+      {
+        FireLogEvent(TLogLevelEnum.Warning, "Exception:  " + loEx.Message);
+        if (this.mStopping)
+        {
+          return;
+        }
+        lBytesRead = 0;
+      }
       Info loInfo = (Info)aResult.AsyncState;
       // In byte mode a message is all the client writes before it closes the connection
       bool lByteMode = mPipeServerStream.ReadMode == PipeTransmissionMode.Byte;
@@ -180,7 +193,15 @@ namespace BELMEVIO
         {
           if (!this.mStopping)
           {
-            mPipeServerStream.EndWaitForConnection(aResult);
+            try
+            {
+              mPipeServerStream.EndWaitForConnection(aResult);
+            }
+            catch (Exception loEx)
+            {
+              FireLogEvent(TLogLevelEnum.Warning, "Exception:  " + loEx.Message);
+              return;
+            }
             this.FireClientConnectedEvent();
             BeginRead(new Info());
           }
