@@ -516,7 +516,7 @@ public class TDatasourceBitrix24 : TDatasourceBase
         // Trailing slashes are removed so that appending "/rest/..." does not give a double slash.
         mDomain = mSetting.Domain.TrimEnd(new char[] {'/'});
 
-        var protocol = mDomain.StartsWith("https://") ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
+        var protocol = (mDomain.StartsWith("https://", StringComparison.OrdinalIgnoreCase) || mDomain.StartsWith("http://", StringComparison.OrdinalIgnoreCase)) ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
         mDomain = protocol + mDomain;
 
         if (string.IsNullOrEmpty(mSetting.UrlToken))
