@@ -798,6 +798,12 @@ namespace IxmeRixNew
             // the retry path may have switched the flags off during an earlier run.
             mEnableOdooPartnerMobileSearch = MobileFieldExistsForEntity("res.partner");
             mEnableOdooLeadMobileSearch = MobileFieldExistsForEntity("crm.lead");
+            mPartnersFound = 0;
+            mPartnersOffset = 0;
+            mPartnersDone = false;
+            mLeadsFound = 0;
+            mLeadsOffset = 0;
+            mLeadsDone = false;
             return true;
         }
 
