@@ -197,7 +197,7 @@ namespace BELMEVIODatasourceTasTms
                             {
                                 // Only additional entries of type "TEL" become phone rows. Any
                                 // other type is ignored.
-                                if (item?.type == "TEL")
+                                if (item?.type == "TEL" && !string.IsNullOrEmpty(item.value))
                                 {
                                     phoneNumbers.Add(item.value);
                                 }
@@ -291,7 +291,7 @@ namespace BELMEVIODatasourceTasTms
                         {
                             foreach (TasTmsGetResponseSuppliersSupplierAdditionalCommunications item in supplier.additionalCommunications)
                             {
-                                if (item?.type == "TEL")
+                                if (item?.type == "TEL" && !string.IsNullOrEmpty(item.value))
                                 {
                                     phoneNumbers.Add(item.value);
                                 }
