@@ -104,7 +104,7 @@ namespace BravaLor.Datasources.Highrise.RUS2015
         {
             if (Data == null) throw new ArgumentNullException("Data");
             var fields = new List<DatasourceField>();
-            var item = Data.First();
+            var item = Data.FirstOrDefault();
             if (item != null)
             {
                 // Field names come from the first record's properties only. The phone-number type
