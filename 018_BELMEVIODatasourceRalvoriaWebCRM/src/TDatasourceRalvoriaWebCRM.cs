@@ -261,7 +261,7 @@ namespace BELMEVIODatasourceRalvoriaWebCRM
             // Trailing slashes are removed so appended paths do not double them, e.g.
             // "crm.example/" becomes "crm.example".
             mDomain = mSettings.Domain.TrimEnd(new char[] { '/' });
-            mPopUpURL = string.Concat((mDomain.StartsWith("https://") ? "" : mDomain.StartsWith("//") ? "https:" : "https://"), mDomain);
+            mPopUpURL = string.Concat((mDomain.StartsWith("https://", StringComparison.OrdinalIgnoreCase) || mDomain.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? "" : mDomain.StartsWith("//") ? "https:" : "https://"), mDomain);
             // Paging starts at page 1 with 100 contacts per page; later pages come from the
             // server's next link.
             mDomain = string.Concat(mPopUpURL, "/api/crm/telefonie?page=1&per_page=100");
