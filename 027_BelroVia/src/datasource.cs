@@ -551,11 +551,13 @@ namespace BelroVia
                             {
                                 String lResponse = lReader.ReadToEnd();
                                 OnViewGetResponseCompanies lOnViewGetResponseCompanies = JsonConvert.DeserializeObject<OnViewGetResponseCompanies>(lResponse);
-                                // An empty page throws even after earlier pages added companies,
-                                // so only the first page is expected to be able to be empty.
+                                // An empty page throws only when no earlier page added companies;
+                                // otherwise it ends paging.
                                 if (lOnViewGetResponseCompanies == null || lOnViewGetResponseCompanies.Content == null || lOnViewGetResponseCompanies.Content.Count < 1)
                                 {
-                                    LogErrorAndThrow("No company found with the provided username and password.");
+                                    if (mCompanies.Count < 1)
+                                        LogErrorAndThrow("No company found with the provided username and password.");
+                                    break;
                                 }
                                 foreach (OnViewGetResponseCompaniesContent lCompany in lOnViewGetResponseCompanies.Content)
                                 {
