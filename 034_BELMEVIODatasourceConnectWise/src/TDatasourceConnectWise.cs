@@ -410,6 +410,7 @@ namespace BELMEVIODatasourceConnectWise
                 throw new ArgumentException("Missing setting Site");
             }
             mDomain = mSetting.Site.TrimEnd(new char[] { '/' });
+            if (mDomain.StartsWith("http://")) mDomain = mDomain.Substring("http:".Length);
             string protocol = mDomain.StartsWith("https://") ? "" : mDomain.StartsWith("//") ? "https:" : "https://";
             mDomain = protocol + mDomain;
             if (string.IsNullOrEmpty(mSetting.ApiPublicKey))
