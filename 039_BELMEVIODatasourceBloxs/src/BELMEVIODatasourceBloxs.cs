@@ -266,7 +266,7 @@ namespace BELMEVIODatasourceBloxs
             string suffix = mDomain.EndsWith(".bloxs.io") ? "" : ".bloxs.io";
             mDomain = prefix + mDomain + suffix;
 
-            mPopupDomain = mDomain.Replace(".blox.io", ".blox.com");
+            mPopupDomain = mDomain.Replace(".bloxs.io", ".bloxs.com");
 
             if (string.IsNullOrEmpty(mSettings.ApiKey))
             {

@@ -38,7 +38,7 @@ namespace BELMEVIO.Tests
             Assert.Equal("", lFailReason);
             Assert.Equal(new[] { "Phone", "DisplayName", "Organization", "Email", "Address", "City", "Country", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
             Assert.Equal(3, lResult.DatasourceRows.Count);
-            string lBase = "https://" + mCustomer + ".bloxs.io/relations/";
+            string lBase = "https://" + mCustomer + ".bloxs.com/relations/";
             Assert.Equal(new[] { "020 1234567", "Ann Smith", "", "ann@home.test", "Main 1", "Haarlem", "", lBase + "tenant/5" }, lResult.DatasourceRows[0]);
             Assert.Equal(new[] { "06 12345678", "Ann Smith" }, lResult.DatasourceRows[1].Take(2));
             Assert.Equal(new[] { "020 7654321", "Owner BV", "", "", "", "", "", lBase + "owner/6" }, lResult.DatasourceRows[2]);
