@@ -169,7 +169,7 @@ namespace BELMEVIODatasourceChatwoot
             }
 
             mDomain = mSetting.Domain.TrimEnd('/');
-            string lProtocol = mDomain.StartsWith("https://") ? "" : mDomain.StartsWith("//") ? "https:" : "https://";
+            string lProtocol = mDomain.StartsWith("https://") || mDomain.StartsWith("http://") ? "" : mDomain.StartsWith("//") ? "https:" : "https://";
 
             mDomain = lProtocol + mDomain;
 
