@@ -185,11 +185,11 @@ namespace BELMEVIODatasourceWebCRM
                 var lPopUpUri = "https://v5.b2bsys.net/MainMenu/Persons/PersonView.aspx?ActionType=view&eid=" + lID;
                 var lOrganisation = "";
                 // A person without an organisation keeps an empty organisation column.
-                if (lPerson["PersonOrganisationId"] != null)
+                if (lPerson["PersonOrganisationId"] != null && lPerson["PersonOrganisationId"].Type != JTokenType.Null)
                 {
-                    // Throws if the organisation id was not among the fetched organisations; no
-                    // per-record catch here, so the whole persons query fails.
-                    lOrganisation = mOrganisationNames[(int)lPerson["PersonOrganisationId"]];
+                    // An organisation id not among the fetched organisations leaves the
+                    // organisation column empty.
+                    mOrganisationNames.TryGetValue((int)lPerson["PersonOrganisationId"], out lOrganisation);
                 }
 
                 foreach (var lPhone in lPhones) 
