@@ -383,9 +383,9 @@ namespace BELMEVIODatasourceAdsolut
             request.Method = "POST";
             request.Timeout = 30000;
 
-            // The values are concatenated without URL encoding, so secret or token characters such
-            // as '&' or '+' would change the form body.
-            string postData = "grant_type=refresh_token&client_id=" + mSettings.ClientId + "&client_secret=" + mSettings.ClientSecret + "&redirect_uri=https://auth.example/webapi/oauth2&refresh_token=" + aRefreshToken;
+            // The values are URL encoded, so secret or token characters such as '&' or '+' keep
+            // their meaning in the form body.
+            string postData = "grant_type=refresh_token&client_id=" + Uri.EscapeDataString(mSettings.ClientId) + "&client_secret=" + Uri.EscapeDataString(mSettings.ClientSecret) + "&redirect_uri=https://auth.example/webapi/oauth2&refresh_token=" + Uri.EscapeDataString(aRefreshToken ?? "");
             var data = Encoding.ASCII.GetBytes(postData);
 
             using (var stream = request.GetRequestStream())
