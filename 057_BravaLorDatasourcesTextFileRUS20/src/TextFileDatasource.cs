@@ -25,6 +25,7 @@ namespace BravaLor.Datasources.TextFile.RUS2015
 		private int _columnCount = 0;
 		private int _skip = 0;
 		private int _target = -1;
+		private string _combine = "";
 		private const int constBracketPairMinimumPercentage = 20;
 		private const int constCommonDelimiterMinimumPercentage = 50;
 		private const int constPhoneNumberMinimumPercentage = 10;
@@ -99,6 +100,7 @@ namespace BravaLor.Datasources.TextFile.RUS2015
 		protected override void DatasourcePrepareForRead()
 		{
 			_skip = 0;
+			_combine = "";
 			string first = File.ReadLines(_settings.FileName, _encoding).First();
 			// _columnCount is the reference width for joining lines into records and comes from
 			// the first line, header or not.
@@ -605,11 +607,11 @@ namespace BravaLor.Datasources.TextFile.RUS2015
 		{
 			List<string> records = new List<string>();
 
-			string combine = "";
+			string combine = _combine;
 
 			for (int i = 0; i < lines.Count(); i++)
 			{
-				int currentColumnCount = getColumnsFromLine(lines[i]).Count();
+				int currentColumnCount = getDelimitedDataFromLine(lines[i], _settings.BracketPair).Count();
 				string line = "";
 				if (!string.IsNullOrEmpty(combine))
 				{
@@ -629,7 +631,7 @@ namespace BravaLor.Datasources.TextFile.RUS2015
 				{
 					if (!string.IsNullOrEmpty(combine))
 					{
-						var combinedColumnCount = getColumnsFromLine(line).Count();
+						var combinedColumnCount = getDelimitedDataFromLine(line, _settings.BracketPair).Count();
 						if (combinedColumnCount == _columnCount)
 						{
 							records.Add(line);
@@ -658,6 +660,7 @@ namespace BravaLor.Datasources.TextFile.RUS2015
 				}
 			}
 
+			_combine = combine;
 			return records;
 		}
 
