@@ -460,10 +460,8 @@ namespace BELMEVIODatasourceAutotask
                                     var lItemAttribute = new List<string> { };
                                     lItemAttribute.Add(lItemPhone); // "Phone", FieldLabel = "Phone"
                                     lItemAttribute.Add(lItemDisplayName.Trim()); // "DisplayName"
-                                    // Indexer throws KeyNotFoundException if the account was not
-                                    // imported; the loop above turns that into "Error querying
-                                    // contact" and aborts the import.
-                                    lItemAttribute.Add(string.IsNullOrEmpty(lItemAccountID) ? "" : mAccountNames[lItemAccountID]); // "Organization"
+                                    // Left empty if the account was not imported.
+                                    lItemAttribute.Add(string.IsNullOrEmpty(lItemAccountID) || !mAccountNames.ContainsKey(lItemAccountID) ? "" : mAccountNames[lItemAccountID]); // "Organization"
                                     lItemAttribute.Add(lItemEmailAddress); // "Email"
                                     lItemAttribute.Add(lItemAddress.Trim()); // "Address"
                                     lItemAttribute.Add(lItemCity); // "City"
