@@ -427,6 +427,11 @@ namespace BELMEVIODatasourceFreshservice
 
             mDomain = mSettings.Url.TrimEnd('/');
 
+            if (mDomain.StartsWith("http://"))
+            {
+                mDomain = mDomain.Substring("http:".Length);
+            }
+
             string Head = mDomain.StartsWith("https://") ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
 
             string Tail = mDomain.EndsWith(".freshservice.com") ? "" : ".freshservice.com";
