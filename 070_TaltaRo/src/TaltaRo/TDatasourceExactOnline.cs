@@ -213,10 +213,9 @@ namespace TaltaRo
                                         aIndex++;
                                         if (aList.Count >= aRequestSize)
                                         {
-                                            // This break only leaves the loop over results. The
-                                            // next page is still fetched and rows keep being added
-                                            // past aRequestSize.
-                                            break;
+                                            // Reaching aRequestSize ends the import; no further
+                                            // numbers, pages or divisions are read.
+                                            return false;
                                         }
                                     }
 
@@ -227,7 +226,7 @@ namespace TaltaRo
                                         aIndex++;
                                         if (aList.Count >= aRequestSize)
                                         {
-                                            break;
+                                            return false;
                                         }
                                     }
 
@@ -240,7 +239,7 @@ namespace TaltaRo
                                         aIndex++;
                                         if (aList.Count >= aRequestSize)
                                         {
-                                            break;
+                                            return false;
                                         }
                                     }
 
@@ -251,7 +250,7 @@ namespace TaltaRo
                                         aIndex++;
                                         if (aList.Count >= aRequestSize)
                                         {
-                                            break;
+                                            return false;
                                         }
                                     }
                                 }
@@ -361,9 +360,9 @@ namespace TaltaRo
                                         aIndex++;
                                         if (aList.Count >= aRequestSize)
                                         {
-                                            // This break only leaves this contact's numbers. Later
-                                            // contacts and pages are still read.
-                                            break;
+                                            // Reaching aRequestSize ends the import; no further
+                                            // numbers, contacts, pages or divisions are read.
+                                            return false;
                                         }
                                     }
                                 }
@@ -439,7 +438,7 @@ namespace TaltaRo
                                         aIndex++;
                                         if (aList.Count >= aRequestSize)
                                         {
-                                            break;
+                                            return false;
                                         }
                                     }
                                 }
@@ -527,7 +526,7 @@ namespace TaltaRo
                                     aIndex++;
                                     if (aList.Count >= aRequestSize)
                                     {
-                                        break;
+                                        return false;
                                     }
                                 }
                             }
@@ -897,45 +896,51 @@ namespace TaltaRo
 
             // Now retrieve administrations using the current division.
             string nextLink = _settings.ServerUrl + $"/api/v1/{_currentDivision.ToString()}/system/Divisions";
+            _administrations = new List<Administrations>();
 
-            WebResponse response = GetWebResponse(nextLink, 3);
-            if (response != null)
+            do
             {
-                // Parse JSON from ExactOnline.
-                Stream responseStream = response.GetResponseStream();
-                using (StreamReader streamReader = new StreamReader(responseStream))
+                WebResponse response = GetWebResponse(nextLink, 3);
+                if (response != null)
                 {
-                    string s = streamReader.ReadToEnd();
-                    JObject jsonData = JObject.Parse(s);
-                    var data = jsonData["d"];
-
-                    if (data != null)
+                    // Parse JSON from ExactOnline.
+                    Stream responseStream = response.GetResponseStream();
+                    using (StreamReader streamReader = new StreamReader(responseStream))
                     {
-                        var results = data["results"];
+                        string s = streamReader.ReadToEnd();
+                        JObject jsonData = JObject.Parse(s);
+                        var data = jsonData["d"];
 
-                        _administrations = new List<Administrations>();
-                        // A missing "results" or a missing Description or Code on any item throws
-                        // a NullReferenceException.
-                        foreach (JToken jsonItem in results)
+                        if (data != null)
                         {
-                            _administrations.Add(new Administrations()
+                            var results = data["results"];
+
+                            nextLink = data["__next"] != null ? (string)data["__next"] : null;
+                            // A missing "results" or a missing Description or Code on any item throws
+                            // a NullReferenceException.
+                            foreach (JToken jsonItem in results)
                             {
-                                Name = jsonItem["Description"].ToString(),
-                                Division = jsonItem["Code"].ToString()
-                            });
+                                _administrations.Add(new Administrations()
+                                {
+                                    Name = jsonItem["Description"].ToString(),
+                                    Division = jsonItem["Code"].ToString()
+                                });
+                            }
+
                         }
-
-                        // Sort to be user friendly when there are a lot of administrations.
-                        _administrations = _administrations.OrderBy(d => d.Name).ToList();
-
-                        return _administrations;
+                        else
+                            throw new InvalidOperationException($"Unexpected results from API.");
                     }
-                    else
-                        throw new InvalidOperationException($"Unexpected results from API.");
                 }
+                else
+                    throw new InvalidOperationException($"No data from API");
             }
-            else
-                throw new InvalidOperationException($"No data from API");
+            while (!string.IsNullOrEmpty(nextLink));
+
+            // Sort to be user friendly when there are a lot of administrations.
+            _administrations = _administrations.OrderBy(d => d.Name).ToList();
+
+            return _administrations;
         }
         
         protected JToken GetCurrentDivision()
