@@ -43,12 +43,16 @@ namespace BravaLor.Datasources.OutlookExporter.NamedPipes.Client
             }
           }, null);
         }
+        else
+        {
+          taskCompletionSource.SetResult(new TaskResult { IsSuccess = false });
+        }
         return taskCompletionSource.Task;
       }
       catch (Exception exception)
       {
         fireLog(DatasourceLogLevel.Error, String.Format("Exception in SendMessage() message={0}", exception.Message));
-        return null;
+        return Task.FromResult(new TaskResult { IsSuccess = false });
       }
     }
 
