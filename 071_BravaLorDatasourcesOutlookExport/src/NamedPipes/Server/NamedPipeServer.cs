@@ -99,7 +99,10 @@ namespace BravaLor.Datasources.OutlookExporter.NamedPipes.Server
           }
           finally
           {
-              _pipeServer.Close();
+              if (_pipeServer != null)
+              {
+                  _pipeServer.Close();
+              }
               fireServerStopped();
           }
         }
@@ -126,7 +129,15 @@ namespace BravaLor.Datasources.OutlookExporter.NamedPipes.Server
             {
               if (!_isStopping)
               {
-                _pipeServer.EndWaitForConnection(result);
+                try
+                {
+                  _pipeServer.EndWaitForConnection(result);
+                }
+                catch (Exception e)
+                {
+                  fireLog(DatasourceLogLevel.Error, "Exception:  " + e.Message);
+                  return;
+                }
                 fireClientConnected();
                 BeginRead(new Info());
               }
@@ -136,7 +147,16 @@ namespace BravaLor.Datasources.OutlookExporter.NamedPipes.Server
 
         private void EndReadCallBack(IAsyncResult result)
         {
-            int bytes = _pipeServer.EndRead(result);
+            int bytes;
+            try
+            {
+                bytes = _pipeServer.EndRead(result);
+            }
+            catch (Exception e)
+            {
+                fireLog(DatasourceLogLevel.Error, "Exception:  " + e.Message);
+                return;
+            }
             var state = (Info)result.AsyncState;
             // In byte mode a message is all the client writes before it closes the connection
             bool byteMode = _pipeServer.ReadMode == PipeTransmissionMode.Byte;
