@@ -40,7 +40,7 @@ namespace BELMEVIODatasourceQuickBase
                 {
                     int numRows = 5000;
                     // With no IntegrationGuid the page size follows aRequestSize instead of 5000,
-                    // so the 5000 check below only continues when aRequestSize is at least 5000.
+                    // so the full-page check below compares against the requested page size.
                     if (string.IsNullOrEmpty(IntegrationGuid))
                     {
                         // full import
@@ -114,14 +114,15 @@ namespace BELMEVIODatasourceQuickBase
                             aList.Add(rowContents.Select(d => d.Trim()).ToArray());
                         }
                     }
-                    // A full page of 5000 means more records may follow, so the offset advances
-                    // and the loop asks for the next page while the list is still short of
-                    // aRequestSize. A shorter page ends the run; mContactsDone is never set, so
-                    // the loop ends through return or when the list is full.
-                    if (numRowsFound >= 5000)
+                    // A full page (the requested size, at most 5000) means more records may
+                    // follow, so the offset advances and the loop asks for the next page while the
+                    // list is still short of aRequestSize. A shorter page ends the run;
+                    // mContactsDone is never set, so the loop ends through return or when the list
+                    // is full.
+                    if (numRowsFound >= Math.Min(numRows, 5000))
                     {
                         // Full import. They only returned the max 5000 per request. Fire the progress info manually (More are requested next run)
-                        mContactsFound += 5000;
+                        mContactsFound += numRowsFound;
                         FireProgressInfoEvent(TDatasourceStatusEnum.RetrievingData, mContactsFound, aTotal);
                         continue;
                     }
