@@ -110,7 +110,7 @@ namespace Datev.Sdd.Data.ClientPlugIn
 				}
 			}
 			
-			if (filter1.HasChildNodes)
+			if (filter1.HasChildNodes || filter2.HasChildNodes)
 			{
 				if (filter1.ChildNodes.Count != filter2.ChildNodes.Count)
 					return false;
