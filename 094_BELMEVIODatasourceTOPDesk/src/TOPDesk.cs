@@ -582,6 +582,8 @@ namespace BELMEVIODatasourceTOPDesk
 
             if (!mBaseUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
+                if (mBaseUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+                    mBaseUrl = mBaseUrl.Substring("http://".Length);
                 mBaseUrl = "https://" + mBaseUrl.TrimStart('/');
             }
 
