@@ -312,7 +312,7 @@ namespace BELMEVIODatasourceSap
 
             // Trailing slashes are removed so the appended paths do not produce a double slash.
             mDomain = mSetting.Domain.TrimEnd('/');
-            var protocol = mDomain.StartsWith("https://") ? "" :
+            var protocol = mDomain.StartsWith("https://") || mDomain.StartsWith("http://") ? "" :
                              mDomain.StartsWith("//") ? "https:" :
                              "https://";
 
