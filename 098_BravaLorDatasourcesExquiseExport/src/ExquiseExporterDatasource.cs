@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 
 namespace BravaLor.Datasources.ExquiseExporter.RUS2015
@@ -116,6 +117,14 @@ namespace BravaLor.Datasources.ExquiseExporter.RUS2015
 		{
 			try
 			{
+				int trustResult = verifyFileSignature(aFilePath);
+				// An expired signer is still accepted here, in line with the chain policy below.
+				if (trustResult != 0 && trustResult != unchecked((int)0x800B0101))
+				{
+					aError = "File signature not verified";
+					return false;
+				}
+
 				X509Certificate signer = X509Certificate.CreateFromSignedFile(aFilePath);
 				X509Certificate2 cert = new X509Certificate2(signer);
 
@@ -145,6 +154,55 @@ namespace BravaLor.Datasources.ExquiseExporter.RUS2015
 			{
 				aError = "Error checking certificate: " + ex.Message;
 				return false;
+			}
+		}
+
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		private struct WinTrustFileInfo
+		{
+			public uint cbStruct;
+			public string pcwszFilePath;
+			public IntPtr hFile;
+			public IntPtr pgKnownSubject;
+		}
+
+		[StructLayout(LayoutKind.Sequential)]
+		private struct WinTrustData
+		{
+			public uint cbStruct;
+			public IntPtr pPolicyCallbackData;
+			public IntPtr pSIPClientData;
+			public uint dwUIChoice;
+			public uint fdwRevocationChecks;
+			public uint dwUnionChoice;
+			public IntPtr pFile;
+			public uint dwStateAction;
+			public IntPtr hWVTStateData;
+			public IntPtr pwszURLReference;
+			public uint dwProvFlags;
+			public uint dwUIContext;
+		}
+
+		[DllImport("wintrust.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
+		private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+		/// <summary>
+		/// Verifies the Authenticode signature of the file, including its hash; returns 0 when valid.
+		/// </summary>
+		private static int verifyFileSignature(string aFilePath)
+		{
+			WinTrustFileInfo fileInfo = new WinTrustFileInfo() { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = aFilePath };
+			IntPtr pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+			try
+			{
+				Marshal.StructureToPtr(fileInfo, pFile, false);
+				WinTrustData data = new WinTrustData() { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData)), dwUIChoice = 2, fdwRevocationChecks = 0, dwUnionChoice = 1, pFile = pFile, dwStateAction = 0, dwProvFlags = 0x10 };
+				return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), ref data);
+			}
+			finally
+			{
+				Marshal.DestroyStructure(pFile, typeof(WinTrustFileInfo));
+				Marshal.FreeHGlobal(pFile);
 			}
 		}
 
@@ -203,8 +261,7 @@ namespace BravaLor.Datasources.ExquiseExporter.RUS2015
 						using (StreamReader reader = process.StandardOutput)
 						{
 							// AutoFlush means a partly written file is left behind if the exporter
-							// dies. A failed run still leaves a file that would be reused within
-							// five minutes.
+							// dies. A nonzero exit code removes that file below.
 							sw.AutoFlush = true;
 							string line;
 							while ((line = reader.ReadLine()) != null)
@@ -218,6 +275,12 @@ namespace BravaLor.Datasources.ExquiseExporter.RUS2015
 					process.WaitForExit();
 
 					fireLog(DatasourceLogLevel.Information, String.Format("Process started={0}, finished={1} with exit code={2} ", process.StartTime, process.ExitTime, process.ExitCode));
+
+					if (process.ExitCode != 0)
+					{
+						File.Delete(csvFullPath);
+						throw new InvalidOperationException("Exporter Application failed with exit code " + process.ExitCode + ".");
+					}
 				}
 			}
 
