@@ -382,7 +382,7 @@ namespace BELMEVIODatasourceSalesforce
 									// cell.
 									if (!string.IsNullOrEmpty(accountId))
 									{
-										accountName = mAccounts[accountId];
+										mAccounts.TryGetValue(accountId, out accountName);
 									}
 
 									string contactTitle = (string)record["Title"];
