@@ -268,19 +268,21 @@ namespace BELMEVIODatasourceAFAS
         FieldType = TDatasourceFieldTypeEnum.Uri
       });
 
-      this.AddDatasourceField(new TDatasourceField()
-      {
-        Identifier = "RelationPopUpUriDb",
-        FieldLabel = "RelationPopUpUriDb",
-        FieldType = TDatasourceFieldTypeEnum.Uri
-      });
+      if (mSettings.DatasourceVersion == "3" || mSettings.DatasourceVersion == "2")
+        this.AddDatasourceField(new TDatasourceField()
+        {
+          Identifier = "RelationPopUpUriDb",
+          FieldLabel = "RelationPopUpUriDb",
+          FieldType = TDatasourceFieldTypeEnum.Uri
+        });
 
-      this.AddDatasourceField(new TDatasourceField()
-      {
-        Identifier = "RelationPopUpUriCr",
-        FieldLabel = "RelationPopUpUriCr",
-        FieldType = TDatasourceFieldTypeEnum.Uri
-      });
+      if (mSettings.DatasourceVersion == "3")
+        this.AddDatasourceField(new TDatasourceField()
+        {
+          Identifier = "RelationPopUpUriCr",
+          FieldLabel = "RelationPopUpUriCr",
+          FieldType = TDatasourceFieldTypeEnum.Uri
+        });
     }
 
 
