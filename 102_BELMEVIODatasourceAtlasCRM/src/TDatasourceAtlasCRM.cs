@@ -35,6 +35,7 @@ namespace BELMEVIODatasourceAtlasCRM
         /// </summary>
         private int _sampleSize = 50;
         private bool _skippedBatch = false;
+        private bool _remainingFetched = false;
 
         protected override bool AddDatasourceRows(ref int aIndex, int aRequestSize, int? aTotal, List<string[]> aList)
         {
@@ -45,7 +46,7 @@ namespace BELMEVIODatasourceAtlasCRM
                 return false;
             }
 
-            if (_contactCount < _totalContactCount)
+            if (!_remainingFetched && _contactCount < _totalContactCount)
             {
                 // Starting at _sampleSize skips the records loaded by the sample pass. The loop in
                 // GetContactData follows "next" until it is empty, so the first call here fetches
@@ -54,11 +55,12 @@ namespace BELMEVIODatasourceAtlasCRM
                 SortAndPutContactInfoInTable(false);
             }
 
-            if (_companyCount < _totalCompanyCount)
+            if (!_remainingFetched && _companyCount < _totalCompanyCount)
             {
                 GetContactData(100, "company", _sampleSize);
                 SortAndPutContactInfoInTable(false);
             }
+            _remainingFetched = true;
 
             try
             {
