@@ -21,8 +21,11 @@ namespace VeldaRel
             var tUri = new UriBuilder(mSettings.Domain);
             // The scheme is forced to https whatever the configured domain says, so the bearer
             // token is never sent over plain http; the port of an http or bare domain (80) goes with it.
+            if (tUri.Uri.IsDefaultPort)
+            {
+                tUri.Port = -1;
+            }
             tUri.Scheme = "https";
-            tUri.Port = -1;
             // A fixed dummy number is searched only to prove the domain and token are accepted,
             // not to find a client.
             tUri.Path = "ac/api/clients/search-by-phonenumber/0000000000";
