@@ -337,8 +337,8 @@ namespace BELMEVIODatasourceQuickBooks
                 req.ContentType = "application/x-www-form-urlencoded";
                 req.Method = "POST";
 
-                // The refresh token is appended without URL encoding.
-                string postData = string.Format("grant_type=refresh_token&refresh_token=" + aRefreshToken, "");
+                // The refresh token is URL encoded, so characters such as '&' or '+' keep their meaning.
+                string postData = "grant_type=refresh_token&refresh_token=" + Uri.EscapeDataString(aRefreshToken);
                 byte[] byteArray = Encoding.UTF8.GetBytes(postData);
 
                 Stream reqStream = req.GetRequestStream();
