@@ -235,7 +235,7 @@ public class TDatasourceNanny4All : TDatasourceBase
             lWebApiHost += "/web-api";
         }
 
-        string lProtocol = lWebApiHost.StartsWith("https://") ? ""
+        string lProtocol = lWebApiHost.StartsWith("https://") || lWebApiHost.StartsWith("http://") ? ""
             : lWebApiHost.StartsWith("//") ? "https:" : "https://";
         // The trailing slash lets endpoint names be appended directly, as in "get-parents".
         mWebApiUrl = $"{lProtocol}{lWebApiHost}/";

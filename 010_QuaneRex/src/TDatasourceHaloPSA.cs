@@ -687,7 +687,7 @@ namespace QuaneRex
 			}
 
 			mDomain = mSettings.Domain.TrimEnd('/');
-			string proto = mDomain.StartsWith("https://") ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
+			string proto = mDomain.StartsWith("https://") || mDomain.StartsWith("http://") ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
 			string addon = mDomain.Contains(".") ? "" : ".halopsa.com";
 			mDomain = proto + mDomain + addon;
 

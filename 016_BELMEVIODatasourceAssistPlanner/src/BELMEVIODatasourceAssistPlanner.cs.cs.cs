@@ -343,7 +343,7 @@ namespace BELMEVIODatasourceAssistPlanner
             aDomain = aDomain.TrimEnd('/');
 
             //Add https
-            if (!aDomain.StartsWith("https://"))
+            if (!aDomain.StartsWith("https://") && !aDomain.StartsWith("http://"))
             {
                 aDomain = "https://" + aDomain;
             }

@@ -418,7 +418,7 @@ namespace BELMEVIODatasourceSmokeball
 
       // prepare a good mHostUrl; like https://app.smokeball.com.au
       mHostUrl = mSettings.HostUrl.TrimEnd('/');
-      string schemeAdd = mHostUrl.StartsWith("https://") ? "" : mHostUrl.StartsWith("//") ? "https:" : "https://";
+      string schemeAdd = mHostUrl.StartsWith("https://") || mHostUrl.StartsWith("http://") ? "" : mHostUrl.StartsWith("//") ? "https:" : "https://";
       mHostUrl = schemeAdd + mHostUrl;
 
       // The HostUrl and region setup above comes before the base initialization.

@@ -197,7 +197,7 @@ namespace BELMEVIODatasourceActiveCampaign
                 throw new ArgumentException("Missing setting AccountUrl");
             }
             mScreenpopDomain = (mSettings.AccountUrl ?? "").TrimEnd('/');
-            string Scheme = mScreenpopDomain.StartsWith("https://") ? "" : (mScreenpopDomain.StartsWith("//") ? "https:" : "https://");
+            string Scheme = mScreenpopDomain.StartsWith("https://") || mScreenpopDomain.StartsWith("http://") ? "" : (mScreenpopDomain.StartsWith("//") ? "https:" : "https://");
             mScreenpopDomain = Scheme + mScreenpopDomain;
 
             if (string.IsNullOrEmpty(mSettings.ApiUrl))
@@ -206,7 +206,7 @@ namespace BELMEVIODatasourceActiveCampaign
                 mSettings.ApiUrl = mSettings.AccountUrl;
             }
             mApiDomain = (mSettings.ApiUrl ?? "").TrimEnd('/');
-            string Scheme2 = mApiDomain.StartsWith("https://") ? "" : (mApiDomain.StartsWith("//") ? "https:" : "https://");
+            string Scheme2 = mApiDomain.StartsWith("https://") || mApiDomain.StartsWith("http://") ? "" : (mApiDomain.StartsWith("//") ? "https:" : "https://");
             mApiDomain = Scheme2 + mApiDomain;
 
             if (string.IsNullOrEmpty(mSettings.ApiKey))

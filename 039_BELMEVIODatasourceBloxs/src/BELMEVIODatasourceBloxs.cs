@@ -260,7 +260,7 @@ namespace BELMEVIODatasourceBloxs
             mDomain = mSettings.Domain.TrimEnd(new char[] { '/' });
 
             // In case the domain does not start with http(s), consider domain settings as standard
-            string prefix = mDomain.StartsWith("https://") ? "" :
+            string prefix = mDomain.StartsWith("https://") || mDomain.StartsWith("http://") ? "" :
                             mDomain.StartsWith("//") ? "https:" : "https://";
             // In case the domain does not contains .bloxs.io, consider domain settings as standard
             string suffix = mDomain.EndsWith(".bloxs.io") ? "" : ".bloxs.io";

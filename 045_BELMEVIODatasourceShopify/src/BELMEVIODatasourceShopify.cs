@@ -241,7 +241,7 @@ namespace BELMEVIODatasourceShopify
 			// Cleanup settings
 			mDomain = mSettings.InstanceDomain.TrimEnd('/');
 
-			string potHttpsPrefix = mDomain.StartsWith("https://") ? "" : mDomain.StartsWith("//") ? "https:" : "https://";
+			string potHttpsPrefix = mDomain.StartsWith("https://") || mDomain.StartsWith("http://") ? "" : mDomain.StartsWith("//") ? "https:" : "https://";
 			string potDomainPostfix = mDomain.EndsWith(".myshopify.com") ? "" : ".myshopify.com";
 			mDomain = potHttpsPrefix + mDomain + potDomainPostfix;
 

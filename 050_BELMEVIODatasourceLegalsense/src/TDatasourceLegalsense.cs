@@ -344,7 +344,7 @@ namespace BELMEVIODatasourceLegalsense
             // Trailing slashes are removed so that appended paths such as "/api/v2/..." do not get
             // a double slash.
             mDomain = mSetting.Domain.TrimEnd(new char[] { '/' });
-            var prefix = (mDomain.StartsWith("https://")) ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
+            var prefix = (mDomain.StartsWith("https://") || mDomain.StartsWith("http://")) ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
             // The domain is always under .legalsense.nl. A full host that already ends in it is
             // left unchanged.
             var suffix = (mDomain.EndsWith(".legalsense.nl")) ? "" : ".legalsense.nl";

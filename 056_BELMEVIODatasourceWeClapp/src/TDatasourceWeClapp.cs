@@ -335,7 +335,7 @@ namespace BELMEVIODatasourceWeClapp
 
             // Add HTTPS:// and .weclapp.com
             mDomain = mSetting.Domain.TrimEnd('/');
-            string wPrefix = mDomain.StartsWith("https://") ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
+            string wPrefix = mDomain.StartsWith("https://") || mDomain.StartsWith("http://") ? "" : (mDomain.StartsWith("//") ? "https:" : "https://");
             string wSuffix = mDomain.EndsWith(".weclapp.com") ? "" : ".weclapp.com";
             mDomain = wPrefix + mDomain + wSuffix;
         }

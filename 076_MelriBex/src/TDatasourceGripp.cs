@@ -386,7 +386,7 @@ namespace MelriBex
                 mBasePopupUri = mSettings.Domain + ".gripp.com/";
             }
 
-            if(!mBasePopupUri.StartsWith("https://"))
+            if(!mBasePopupUri.StartsWith("https://") && !mBasePopupUri.StartsWith("http://"))
             {
                 mBasePopupUri = "https://" + mBasePopupUri;
             }

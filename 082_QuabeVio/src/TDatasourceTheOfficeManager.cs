@@ -558,7 +558,7 @@ namespace QuabeVio
             mSettings.Domain = mSettings.Domain.TrimEnd('/');
 
             // Full domain with protocol
-            mDomain = (mSettings.Domain.StartsWith("https://") ? "" : "https://")
+            mDomain = (mSettings.Domain.StartsWith("https://") || mSettings.Domain.StartsWith("http://") ? "" : "https://")
                + mSettings.Domain
                + (mSettings.Domain.EndsWith(".tomtoday.com") ? "" : ".tomtoday.com");
 

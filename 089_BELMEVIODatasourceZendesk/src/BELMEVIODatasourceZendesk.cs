@@ -352,7 +352,7 @@ namespace BELMEVIODatasourceZendesk
 		{
 			string _url = aSettingsUrl.Trim().ToLowerInvariant();
 
-			_url = _url.StartsWith("https://") ? _url : ("https://" + _url);
+			_url = _url.StartsWith("https://") || _url.StartsWith("http://") ? _url : ("https://" + _url);
 
 			// add the rest of the zendesk domain - shortcut for customers
 			if (!_url.Contains(".zendesk.com"))
