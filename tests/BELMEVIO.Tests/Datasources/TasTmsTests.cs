@@ -33,11 +33,12 @@ namespace BELMEVIO.Tests
             PutIn(new object[]
             {
                 new { id = 11, name = "Acme", name2 = "Transport", street = "Main", houseNbr = "1", countryCode = "NL", zipCode = "2011 AA", town = "Haarlem", phone = "020 1234567", gsm = "06 12345678", email = "info@acme.test",
-                    additionalCommunications = new[] { new { type = "TEL", value = "020 1234567" }, new { type = "TEL", value = "020 5555555" }, new { type = "EMAIL", value = "x@acme.test" } } },
+                    additionalCommunications = new[] { new { type = "TEL", value = "020 1234567" }, new { type = "TEL", value = "020 5555555" }, new { type = "EMAIL", value = "x@acme.test" }, new { type = "TEL", value = (string)null } } },
                 new { id = 12, name = "No Phone" }
             }, new object[]
             {
-                new { supplierId = 21, supplierName = "Fuel BV", phone = "020 7654321", street = "Dock", houseNbr = "3", street2 = "Hall 2", city = "Rotterdam" }
+                new { supplierId = 21, supplierName = "Fuel BV", phone = "020 7654321", street = "Dock", houseNbr = "3", street2 = "Hall 2", city = "Rotterdam",
+                    additionalCommunications = new[] { new { type = "TEL", value = (string)null } } }
             });
 
             var (lResult, lFailReason) = mHarness.GetData(cType, Settings);
