@@ -31,10 +31,12 @@ namespace BELMEVIO.Tests
                     new { OrganisationId = 1, OrganisationName = "Acme A/S", OrganisationTelephone = "+45 33 12 34 56", OrganisationAddress = "Main 1", OrganisationCity = "Aarhus", OrganisationCountry = "Denmark" },
                     new { OrganisationId = 2, OrganisationName = "Quiet ApS", OrganisationTelephone = "" }
                 },
-                Persons = new[]
+                Persons = new object[]
                 {
                     new { PersonId = 10, PersonName = "Ann Smith", PersonEmail = "ann@acme.test", PersonDirectPhone = "+45 33 12 34 57", PersonMobilePhone = "+45 20 12 34 56", PersonOrganisationId = 1 },
-                    new { PersonId = 11, PersonName = "Bob", PersonEmail = "", PersonDirectPhone = "", PersonMobilePhone = "+45 20 65 43 21", PersonOrganisationId = 2 }
+                    new { PersonId = 11, PersonName = "Bob", PersonEmail = "", PersonDirectPhone = "", PersonMobilePhone = "+45 20 65 43 21", PersonOrganisationId = 2 },
+                    new { PersonId = 12, PersonName = "Cy", PersonMobilePhone = "+45 20 11 11 11", PersonOrganisationId = (int?)null },
+                    new { PersonId = 13, PersonName = "Dee", PersonMobilePhone = "+45 20 22 22 22", PersonOrganisationId = 3 }
                 }
             });
 
@@ -42,12 +44,15 @@ namespace BELMEVIO.Tests
 
             Assert.Equal("", lFailReason);
             Assert.Equal(new[] { "Phone", "Name", "Organization", "Email", "Address", "City", "Country", "PopUpUri", "Type", "ID" }, lResult.DatasourceFields.Select(f => f.Identifier));
-            Assert.Equal(4, lResult.DatasourceRows.Count);
+            Assert.Equal(6, lResult.DatasourceRows.Count);
             Assert.Equal(new[] { "+45 33 12 34 56", "Acme A/S", "", "", "Main 1", "Aarhus", "Denmark", "https://v5.b2bsys.net/MainMenu/Organisations/OrganisationCard/OrganisationCard.aspx?orgId=1", "Organisation", "1" }, lResult.DatasourceRows[0]);
             string lPerson = "https://v5.b2bsys.net/MainMenu/Persons/PersonView.aspx?ActionType=view&eid=";
             Assert.Equal(new[] { "+45 33 12 34 57", "Ann Smith", "Acme A/S", "ann@acme.test", "", "", "", lPerson + "10", "Person", "10" }, lResult.DatasourceRows[1]);
             Assert.Equal(new[] { "+45 20 12 34 56", "Ann Smith" }, lResult.DatasourceRows[2].Take(2));
             Assert.Equal(new[] { "+45 20 65 43 21", "Bob", "Quiet ApS", "", "", "", "", lPerson + "11", "Person", "11" }, lResult.DatasourceRows[3]);
+            // no organisation id, and an organisation that was not fetched: the organisation is left empty
+            Assert.Equal(new[] { "+45 20 11 11 11", "Cy", "" }, lResult.DatasourceRows[4].Take(3));
+            Assert.Equal(new[] { "+45 20 22 22 22", "Dee", "" }, lResult.DatasourceRows[5].Take(3));
         }
 
         [Fact]
