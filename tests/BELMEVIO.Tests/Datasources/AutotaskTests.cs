@@ -69,6 +69,26 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
+        public void PreviewLeavesTheOrganisationEmptyForAContactWhoseAccountWasNotImported()
+        {
+            WebApisStandIn.Post("autotask/users", new
+            {
+                Username = mUsername,
+                Password = "pw",
+                Zone = 14,
+                IntegrationCode = "TRACKING-ID",
+                Accounts = new object[] { new { id = 30, AccountName = "Acme" } },
+                Contacts = new object[] { new { id = 8, FirstName = "Bob", LastName = "Jones", Phone = "020 1112223", AccountID = 99 } }
+            });
+
+            var (lResult, lFailReason) = mHarness.GetData(cType, Settings());
+
+            Assert.Equal("", lFailReason);
+            Assert.Equal(new[] { "020 1112223", "Bob Jones", "" }, lResult.DatasourceRows.Single().Take(3));
+            Assert.Equal("99", lResult.DatasourceRows.Single()[13]);
+        }
+
+        [Fact]
         public void ExportGivesContactsTheirLatestTicket()
         {
             var lExport = mHarness.Export(TaskManagerHarness.Task(cType, Settings(), TSchedulerAction.StartFull, mIntegrationGuid, new TDatasourceField[0]));
