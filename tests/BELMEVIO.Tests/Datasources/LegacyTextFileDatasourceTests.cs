@@ -51,6 +51,43 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
+        public void PreviewJoinsARecordWhoseLinesFallInTwoPortions()
+        {
+            File.WriteAllLines(mFile, new[]
+            {
+                "Name,Address,Phone",
+                "Anna de Vries,Kerkstraat 1,023 5551234",
+                "Bram Jansen,Rapenburg 1",
+                "Leiden,071 5559876",
+                "Carla Smit,Markt 2 Delft,015 5554321"
+            });
+
+            // two rows asked: the first portion is two lines and ends inside Bram's record
+            var (lResult, lFailReason) = mHarness.GetData(cType, Settings, 2);
+
+            Assert.Equal("", lFailReason);
+            Assert.Equal(new[] { "Bram Jansen", "Rapenburg 1 Leiden", "071 5559876" }, lResult.DatasourceRows[1]);
+        }
+
+        [Fact]
+        public void PreviewReadsBracketedRowsWithTheSeparatorInsideUnderAPlainHeader()
+        {
+            File.WriteAllLines(mFile, new[]
+            {
+                "Name,City,Phone",
+                "[de Vries, Anna],[Haarlem],[023 5551234]",
+                "[Jansen, Bram],[Leiden],[071 5559876]"
+            });
+
+            var (lResult, lFailReason) = mHarness.GetData(cType, Settings);
+
+            Assert.Equal("", lFailReason);
+            Assert.Equal(new[] { "Name", "City", "Phone" }, lResult.DatasourceFields.Select(f => f.FieldLabel));
+            Assert.Equal(2, lResult.DatasourceRows.Count);
+            Assert.Equal(new[] { "de Vries, Anna", "Haarlem", "023 5551234" }, lResult.DatasourceRows[0]);
+        }
+
+        [Fact]
         public void FullExportCompletesAndDeltaExportDeletesWhatLeftTheFile()
         {
             var lFields = mHarness.GetData(cType, Settings).Result.DatasourceFields;
