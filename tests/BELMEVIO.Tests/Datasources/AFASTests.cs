@@ -57,6 +57,19 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
+        public void PreviewWithoutDatasourceVersionGivesSixFieldsAndRowsOfSix()
+        {
+            PutIn();
+
+            var (lResult, lFailReason) = mHarness.GetData(cType, new { ParticipantNumber = mParticipant, TokenXml = cToken });
+
+            Assert.Equal("", lFailReason);
+            Assert.Equal(new[] { "Identifier", "DisplayName", "PhoneNumber", "PhoneLabel", "Type", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.Equal(4, lResult.DatasourceRows.Count);
+            Assert.All(lResult.DatasourceRows, r => Assert.Equal(6, r.Length));
+        }
+
+        [Fact]
         public void ExportKeepsPhoneTypesOnly()
         {
             PutIn();
