@@ -9,6 +9,8 @@ namespace BELMEVIO.Tests
     public class AdsolutTests : IDisposable
     {
         private const string cType = "Adsolut";
+        // a '+' in the secret must reach the sign-in URL encoded, else the form body reads it as a space
+        private const string cSecret = "s3cr+t";
         private readonly string mRefreshToken = Guid.NewGuid().ToString("N");
         private readonly string mIntegrationGuid = Guid.NewGuid().ToString();
         private readonly TaskManagerHarness mHarness = new TaskManagerHarness();
@@ -18,7 +20,7 @@ namespace BELMEVIO.Tests
             WebApisStandIn.Post("adsolut/accounts", new
             {
                 ClientId = "client",
-                ClientSecret = "secret",
+                ClientSecret = cSecret,
                 RefreshToken = mRefreshToken,
                 PageSize = 1,
                 Administrations = new object[]
@@ -41,7 +43,7 @@ namespace BELMEVIO.Tests
             TaskManagerHarness.ForgetIntegration(mIntegrationGuid);
         }
 
-        private object Settings => new { ClientId = "client", ClientSecret = "secret", RefreshToken = mRefreshToken };
+        private object Settings => new { ClientId = "client", ClientSecret = cSecret, RefreshToken = mRefreshToken };
 
         [Fact]
         public void PreviewReadsContactsThenCustomersOfEachAdministration()
