@@ -3,8 +3,9 @@
 //   GET /api/companies[?offset=&limit=]            -> {NextPage, Content: [{Guid, Bedrijfsnaam}]}: the account's companies
 //   GET /api/{guid}/contact[?offset=&limit=]       -> {NextPage, Content: [contacts]}
 //   GET /api/{guid}/client[?offset=&limit=]        -> {NextPage, Content: [clients]}
-//   limit defaults to the page size put in (100 when none); NextPage is the URL of the following page while
-//   records remain, null after the last. A company the account does not reach is answered 401.
+//   limit defaults to the page size put in (100 when none); NextPage is the URL of the following page after
+//   every full page (so a full last page links to an empty one), null after a page that is not full. A company
+//   the account does not reach is answered 401.
 // Control: POST /_control/onview/accounts {Username, Password, PageSize?, Companies: [{Guid, Bedrijfsnaam,
 //          Contacts: [...], Clients: [...]}]} (puts in or replaces the account)
 
@@ -46,7 +47,7 @@ namespace WebApis
             int lLimit = int.TryParse(aRequest.Query["limit"], out lValue) && lValue > 0 ? lValue : aAccount.PageSize;
             List<JsonNode> lAll = aRecords.ToList();
             JsonNode[] lPage = lAll.Skip(lOffset).Take(lLimit).Select(r => r?.DeepClone()).ToArray();
-            string lNext = lOffset + lLimit < lAll.Count ? string.Format("https://api.onview.nl{0}?offset={1}&limit={2}", aRequest.Path, lOffset + lLimit, lLimit) : null;
+            string lNext = lPage.Length == lLimit ? string.Format("https://api.onview.nl{0}?offset={1}&limit={2}", aRequest.Path, lOffset + lLimit, lLimit) : null;
             TStandIn.Print(Name, string.Format("{0} offset {1}: {2} of {3}", aWhat, lOffset, lPage.Length, lAll.Count));
             return Results.Json(new JsonObject { ["NextPage"] = lNext, ["Content"] = new JsonArray(lPage) });
         }

@@ -28,6 +28,7 @@ namespace BELMEVIO.Tests
         [Fact]
         public void PreviewGivesContactsThenClientsPerCompany()
         {
+            // pages of one company: the full last page links to an empty one, which ends the companies
             PutIn(1, new
                 {
                     Guid = "a1", Bedrijfsnaam = "Kinderopvang Zon",
