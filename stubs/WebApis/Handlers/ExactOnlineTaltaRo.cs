@@ -2,13 +2,15 @@
 // setting; the tests use https://<name>.taltaro.test, as 036's stand-in, ExactOnline.cs, answers the start.exactonline.*
 // hosts with the same /api/v1/current/Me):
 //   GET /api/v1/current/Me -> {d: {results: [{CurrentDivision}]}} (the division put in as current)
-//   GET /api/v1/{division}/system/Divisions -> {d: {results: [{Code, Description}]}}: every division of the host
+//   GET /api/v1/{division}/system/Divisions[?$skiptoken=<Code>] -> {d: {results: [{Code, Description}]}}: the host's
+//       divisions by Code after that Code, at most its DivisionsPageSize (default 60), __next as below
 //   GET /api/v1/{division}/crm/Contacts | Accounts ?$select=a,b,..[&$skiptoken=guid'<ID>']
 //       -> {d: {results: [the records after the one with that ID, at most PageSize (default 60), with the selected
 //       fields (null when a record lacks one)], __next: <URL of the next page> (only when more records follow)}}
 //   Every call needs a bearer that the token service stand-in handed out for "exactonline" (401 otherwise); an unknown
 //   division is answered 403.
-// Control: POST /_control/exactonlinetaltaro/divisions {Host, Code, Description, Current, PageSize?, Accounts, Contacts}
+// Control: POST /_control/exactonlinetaltaro/divisions {Host, Code, Description, Current, PageSize?, DivisionsPageSize?
+//          (the host's), Accounts, Contacts}
 
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
@@ -27,6 +29,7 @@ namespace WebApis
         private class THost
         {
             public int Current;
+            public int DivisionsPageSize = 60;
             public ConcurrentDictionary<int, TDivision> Divisions = new ConcurrentDictionary<int, TDivision>();
         }
 
@@ -69,7 +72,12 @@ namespace WebApis
                 {
                     return lHost == null ? Error(401, "Unauthorized") : Error(403, "Forbidden");
                 }
-                return Answer(lHost.Divisions.Select(d => (JsonNode)new JsonObject { ["Code"] = d.Key, ["Description"] = d.Value.Description }));
+                int lAfter = int.TryParse(aRequest.Query["$skiptoken"], out int lCode) ? lCode : int.MinValue;
+                List<KeyValuePair<int, TDivision>> lAll = lHost.Divisions.OrderBy(d => d.Key).ToList();
+                List<KeyValuePair<int, TDivision>> lPage = lAll.Where(d => d.Key > lAfter).Take(lHost.DivisionsPageSize).ToList();
+                string lNext = lPage.Count > 0 && lPage.Last().Key != lAll.Last().Key
+                    ? string.Format("https://{0}/api/v1/{1}/system/Divisions?$skiptoken={2}", aRequest.Host.Host, aDivision, lPage.Last().Key) : null;
+                return Answer(lPage.Select(d => (JsonNode)new JsonObject { ["Code"] = d.Key, ["Description"] = d.Value.Description }), lNext);
             });
             aApi.MapGet("/api/v1/{aDivision:int}/crm/{aKind}", (int aDivision, string aKind, HttpRequest aRequest) =>
             {
@@ -107,6 +115,7 @@ namespace WebApis
                     }
                 };
                 lHost.Divisions[lCode] = lDivision;
+                lHost.DivisionsPageSize = (int?)lBody["DivisionsPageSize"] ?? lHost.DivisionsPageSize;
                 if ((bool?)lBody["Current"] == true)
                 {
                     lHost.Current = lCode;

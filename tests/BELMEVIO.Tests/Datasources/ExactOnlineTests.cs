@@ -30,9 +30,9 @@ namespace BELMEVIO.Tests
             TaskManagerHarness.ForgetIntegration(mIntegrationGuid);
         }
 
-        private void PutIn(int aCode, string aDescription, object[] aContacts, object[] aAccounts, bool aCurrent = false)
+        private void PutIn(int aCode, string aDescription, object[] aContacts, object[] aAccounts, bool aCurrent = false, int? aDivisionsPageSize = null)
         {
-            WebApisStandIn.Post("exactonlinetaltaro/divisions", new { Host = new Uri(mServerUrl).Host, Code = aCode, Description = aDescription, Current = aCurrent, Contacts = aContacts, Accounts = aAccounts });
+            WebApisStandIn.Post("exactonlinetaltaro/divisions", new { Host = new Uri(mServerUrl).Host, Code = aCode, Description = aDescription, Current = aCurrent, DivisionsPageSize = aDivisionsPageSize, Contacts = aContacts, Accounts = aAccounts });
         }
 
         private object Settings(string aResource = null, string aCode = null) => new { Resource = aResource, DatasourceVersion = "2", ServerUrl = mServerUrl, AuthorizationCode = aCode ?? mCode };
@@ -40,7 +40,8 @@ namespace BELMEVIO.Tests
         [Fact]
         public void PreviewReadsContactsAndAccountsOfEveryAdministration()
         {
-            PutIn(2, "Zuid BV", new object[] { new { ID = "c3", FullName = "Cees", Phone = "020 3333333" } }, new object[0], true);
+            // one division a page: Zuid BV comes on the second page of the divisions
+            PutIn(2, "Zuid BV", new object[] { new { ID = "c3", FullName = "Cees", Phone = "020 3333333" } }, new object[0], true, aDivisionsPageSize: 1);
             PutIn(1, "Noord BV", new object[]
             {
                 new { ID = "c1", FullName = "Ann Smith", AccountName = "Acme", Email = "ann@acme.test", AddressStreet = "Main", AddressStreetNumber = "1", AddressStreetNumberSuffix = "a", City = "Haarlem", Country = "NL", Phone = "020 1234567", Mobile = "06 12345678", BusinessPhone = "020 1234567" },
