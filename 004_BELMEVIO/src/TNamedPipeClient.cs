@@ -113,7 +113,6 @@ namespace BELMEVIO
     {
       try
       {
-        TaskCompletionSource<TNamedPipeClientTaskResult> task = new TaskCompletionSource<TNamedPipeClientTaskResult>();
         bool loSuccess = false;
         if (mPipeClientStream.IsConnected)
         {
@@ -157,8 +156,7 @@ namespace BELMEVIO
             }
           }
         }
-        task.TrySetResult(new TNamedPipeClientTaskResult { IsSuccess = loSuccess });
-        return task.Task;
+        return Task.FromResult(new TNamedPipeClientTaskResult { IsSuccess = loSuccess });
       }
       catch (Exception loEx)
       {

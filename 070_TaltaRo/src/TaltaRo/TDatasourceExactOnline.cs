@@ -915,7 +915,7 @@ namespace TaltaRo
                         {
                             var results = data["results"];
 
-                            nextLink = data["__next"] != null ? (string)data["__next"] : null;
+                            nextLink = (string)data["__next"];
                             // A missing "results" or a missing Description or Code on any item throws
                             // a NullReferenceException.
                             foreach (JToken jsonItem in results)
