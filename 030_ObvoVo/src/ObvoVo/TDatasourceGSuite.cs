@@ -388,9 +388,8 @@ namespace ObvoVo
 			}
 			else
 			{
-				// This passes the configured token directly. RegistryReadRefreshToken is not
-				// consulted here.
-				GetAccessTokenFromRefreshToken(mSettings.RefreshToken);
+				// The rotated token stored for this configured token, else the configured token.
+				GetAccessTokenFromRefreshToken(RegistryReadRefreshToken());
 			}
 
 			if (string.IsNullOrEmpty(mAccessToken))
@@ -485,6 +484,8 @@ namespace ObvoVo
 					var refreshTokenRegistryKey = IntegrationGuid + "_refreshtoken";
 					// EncryptRegistry returns "" on failure, so an empty value can be stored.
 					key.SetValue(refreshTokenRegistryKey, BELMEVIOProtection.EncryptRegistry(aRefreshToken, ""));
+					// The configured token it derives from, so RegistryReadRefreshToken returns it while that is unchanged.
+					key.SetValue(IntegrationGuid + "_initialrefreshtoken", BELMEVIOProtection.EncryptRegistry(mSettings.RefreshToken, ""));
 				}
 			}
 			catch (Exception e)

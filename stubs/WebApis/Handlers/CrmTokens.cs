@@ -8,8 +8,10 @@
 //        A grant put in with AccessTokenClaims {...} hands out its access tokens shaped as a JWT (base64url
 //        header.payload., unsigned) whose payload holds those claims and a jti, as products with JWT access
 //        tokens do (e.g. Outreach: its plug-in reads the subdomain from the bento claim).
+//        A grant put in with Rotates (any value) rotates its refresh token as Google's OAuth server does: each
+//        answer holds a new RefreshToken, and the refresh token used is refused from then on.
 //   GET  https://crm.velvovik.com/api/<product>/apikey  -> the object put in for the product, 404 without one.
-// Control: POST /_control/crm/{product}/tokens {RefreshToken | Tenant, AccessTokenExpiresIn?, AccessTokenClaims?, ...extra answer fields}
+// Control: POST /_control/crm/{product}/tokens {RefreshToken | Tenant, AccessTokenExpiresIn?, AccessTokenClaims?, Rotates?, ...extra answer fields}
 //          POST /_control/crm/{product}/apikey {...}
 // A product's handler checks its bearer with TCrmTokenService.IsAccessToken(product, token).
 
@@ -61,6 +63,12 @@ namespace WebApis
                 lAnswer["AccessTokenExpiresIn"] = lGrant["AccessTokenExpiresIn"]?.DeepClone() ?? 3600;
                 sAccessTokens[(string)lAnswer["AccessToken"]] = aProduct;
                 TStandIn.Print(Name, aProduct + ": access token handed out for " + ((string)lGrant["RefreshToken"] ?? "tenant " + lTenant));
+                if (lAnswer.Remove("Rotates"))
+                {
+                    string lRotated = aProduct + "-refresh-" + Guid.NewGuid().ToString("N");
+                    lGrant["RefreshToken"] = lRotated;
+                    lAnswer["RefreshToken"] = lRotated;
+                }
                 return Results.Json(lAnswer);
             });
             aApi.MapGet("/api/{aProduct}/apikey", (string aProduct, HttpRequest aRequest) =>

@@ -32,6 +32,7 @@ namespace BELMEVIO.Tests
             using (RegistryKey lKey = Registry.LocalMachine.OpenSubKey(cRegistryKey, true))
             {
                 lKey?.DeleteValue(mIntegrationGuid + "_refreshtoken", false);
+                lKey?.DeleteValue(mIntegrationGuid + "_initialrefreshtoken", false);
             }
         }
 
@@ -85,6 +86,22 @@ namespace BELMEVIO.Tests
                 byte[] lStored = Convert.FromBase64String((string)lKey.GetValue(mIntegrationGuid + "_refreshtoken"));
                 Assert.Equal(mRefreshToken, Encoding.Unicode.GetString(ProtectedData.Unprotect(lStored, new byte[8], DataProtectionScope.LocalMachine)));
             }
+        }
+
+        [Fact]
+        public void SecondRunUsesTheRotatedRefreshTokenFromTheRegistry()
+        {
+            WebApisStandIn.Post("crm/gsuite/tokens", new { RefreshToken = mRefreshToken, Rotates = true });
+            WebApisStandIn.Post("gsuite/connections", new[] { Person("c1", "Ann Smith", "020 1234567") });
+            Registry.LocalMachine.CreateSubKey(cRegistryKey).Dispose();
+            TDatasourceField[] lFields = { new TDatasourceField { Identifier = "Phone", FieldType = TDatasourceFieldTypeEnum.PhoneNumber } };
+
+            var lFirst = mHarness.Export(TaskManagerHarness.Task(cType, Settings(), TSchedulerAction.StartFull, mIntegrationGuid, lFields));
+            var lSecond = mHarness.Export(TaskManagerHarness.Task(cType, Settings(), TSchedulerAction.StartFull, mIntegrationGuid, lFields));
+
+            Assert.Null(lFirst.Failed);
+            Assert.Null(lSecond.Failed);
+            Assert.Equal(1, lSecond.CompletedCount);
         }
 
         [Fact]
