@@ -603,8 +603,11 @@ namespace BELMEVIODatasourceBullhorn
                     RegistryWriteRefreshToken(tokenResponse.RefreshToken);
                     // The dialog value is remembered as initial, so the comparison above can tell
                     // when a new token has been entered. Reauthorization calls pass an empty
-                    // string, which stores an empty value.
-                    RegistryWriteInitialRefreshToken(aRefreshToken);
+                    // string, which keeps the stored initial value.
+                    if (!string.IsNullOrEmpty(aRefreshToken))
+                    {
+                        RegistryWriteInitialRefreshToken(aRefreshToken);
+                    }
                 }
             }
             catch (DatasourceHttpException ex)

@@ -8,8 +8,8 @@
 //        A grant put in with AccessTokenClaims {...} hands out its access tokens shaped as a JWT (base64url
 //        header.payload., unsigned) whose payload holds those claims and a jti, as products with JWT access
 //        tokens do (e.g. Outreach: its plug-in reads the subdomain from the bento claim).
-//        A grant put in with Rotates (any value) rotates its refresh token as Google's OAuth server does: each
-//        answer holds a new RefreshToken, and the refresh token used is refused from then on.
+//        A grant put in with Rotates (any value) rotates its refresh token as Google's and Bullhorn's OAuth servers
+//        do: each answer holds a new RefreshToken, and the refresh token used is refused from then on.
 //   GET  https://crm.velvovik.com/api/<product>/apikey  -> the object put in for the product, 404 without one.
 // Control: POST /_control/crm/{product}/tokens {RefreshToken | Tenant, AccessTokenExpiresIn?, AccessTokenClaims?, Rotates?, ...extra answer fields}
 //          POST /_control/crm/{product}/apikey {...}

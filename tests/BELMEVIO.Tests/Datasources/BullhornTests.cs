@@ -85,6 +85,28 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
+        public void ExportAfterASignInAgainMidRunStartsFromTheRotatedRefreshToken()
+        {
+            // refresh tokens rotate and a session serves one data call, so the first export signs in again with the stored
+            // token; the second export (same dialog token, already used) must start from the token stored by that sign-in
+            WebApisStandIn.Post("crm/bullhorn/tokens", new { RefreshToken = mRefreshToken, AccessTokenExpiresIn = 1200, Rotates = true });
+            WebApisStandIn.Post("bullhorn/records", new
+            {
+                SessionCalls = 1,
+                Candidates = new[] { new { id = 1, name = "Ann Smith", phone = "020 1234567", address = new { } } },
+                ClientContacts = new object[0],
+                ClientCorporations = new object[0]
+            });
+
+            var lFirst = mHarness.Export(TaskManagerHarness.Task(cType, Settings, TSchedulerAction.StartFull, mIntegrationGuid, new TDatasourceField[0]));
+            var lSecond = mHarness.Export(TaskManagerHarness.Task(cType, Settings, TSchedulerAction.StartFull, mIntegrationGuid, new TDatasourceField[0]));
+
+            Assert.Null(lFirst.Failed);
+            Assert.Null(lSecond.Failed);
+            Assert.Equal(1, lSecond.CompletedCount);
+        }
+
+        [Fact]
         public void ActiveSettingsGiveTheSessionsUrlsAndTokenExpiry()
         {
             var (lResult, lError) = mHarness.GetInfo(cType, new { Info = "ActiveSettings", DatasourceSettings = Settings });
