@@ -319,7 +319,7 @@ namespace BelneRa
 				{ 
 					Identifier = "DisplayName",
 					FieldLabel = "DisplayName",
-					FieldType = TDatasourceFieldTypeEnum.ImageUri
+					FieldType = TDatasourceFieldTypeEnum.String
 				});
 				
 			base.AddDatasourceField(

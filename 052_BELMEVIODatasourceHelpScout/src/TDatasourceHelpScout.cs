@@ -335,7 +335,7 @@ namespace BELMEVIODatasourceHelpScout
             {
                 Identifier = "Organization",
                 FieldLabel = "Organization",
-                FieldType = TDatasourceFieldTypeEnum.String,
+                FieldType = TDatasourceFieldTypeEnum.Organization,
                 Disabled = false
             });
             AddDatasourceField(new TDatasourceField()

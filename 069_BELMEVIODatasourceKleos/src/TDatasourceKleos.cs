@@ -372,14 +372,13 @@ namespace BELMEVIODatasourceKleos
                     Disabled = false
                 });
 
-            // The postal code is declared as Integer, although it is emitted as raw text from
-            // zipCode.
+            // The postal code is emitted as raw text from zipCode.
             AddDatasourceField(
                 new TDatasourceField
                 {
                     Identifier = "PostalCode",
                     FieldLabel = "PostalCode",
-                    FieldType = TDatasourceFieldTypeEnum.Int,
+                    FieldType = TDatasourceFieldTypeEnum.String,
                     Disabled = false
                 });
 

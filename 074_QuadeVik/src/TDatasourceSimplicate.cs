@@ -321,16 +321,16 @@ namespace QuadeVik
         /// </summary>
         protected override void CreateDatasourceFields()
         {
-            AddDatasourceField(new TDatasourceField { Identifier = "Identifier", FieldLabel = "Identifier", FieldType = TDatasourceFieldTypeEnum.Int, Disabled = false });
+            AddDatasourceField(new TDatasourceField { Identifier = "Identifier", FieldLabel = "Identifier", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
             AddDatasourceField(new TDatasourceField { Identifier = "DisplayName", FieldLabel = "DisplayName", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
             AddDatasourceField(new TDatasourceField { Identifier = "PhoneNumber", FieldLabel = "PhoneNumber", FieldType = TDatasourceFieldTypeEnum.PhoneNumber, Disabled = false });
-            AddDatasourceField(new TDatasourceField { Identifier = "PhoneLabel", FieldLabel = "PhoneLabel", FieldType = TDatasourceFieldTypeEnum.Int, Disabled = false });
-            AddDatasourceField(new TDatasourceField { Identifier = "Type", FieldLabel = "Type", FieldType = TDatasourceFieldTypeEnum.Int, Disabled = false });
+            AddDatasourceField(new TDatasourceField { Identifier = "PhoneLabel", FieldLabel = "PhoneLabel", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField { Identifier = "Type", FieldLabel = "Type", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
             AddDatasourceField(new TDatasourceField { Identifier = "PopUpUri", FieldLabel = "PopUpUri", FieldType = TDatasourceFieldTypeEnum.Uri, Disabled = false });
-            AddDatasourceField(new TDatasourceField { Identifier = "RelationType", FieldLabel = "RelationType", FieldType = TDatasourceFieldTypeEnum.Int, Disabled = false });
-            AddDatasourceField(new TDatasourceField { Identifier = "Organization", FieldLabel = "Organization", FieldType = TDatasourceFieldTypeEnum.Uri, Disabled = false });
-            AddDatasourceField(new TDatasourceField { Identifier = "ContactPerson", FieldLabel = "ContactPerson", FieldType = TDatasourceFieldTypeEnum.Int, Disabled = false });
-            AddDatasourceField(new TDatasourceField { Identifier = "RelationManager", FieldLabel = "RelationManager", FieldType = TDatasourceFieldTypeEnum.Int, Disabled = false });
+            AddDatasourceField(new TDatasourceField { Identifier = "RelationType", FieldLabel = "RelationType", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField { Identifier = "Organization", FieldLabel = "Organization", FieldType = TDatasourceFieldTypeEnum.Organization, Disabled = false });
+            AddDatasourceField(new TDatasourceField { Identifier = "ContactPerson", FieldLabel = "ContactPerson", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
+            AddDatasourceField(new TDatasourceField { Identifier = "RelationManager", FieldLabel = "RelationManager", FieldType = TDatasourceFieldTypeEnum.String, Disabled = false });
         }
 
         /// <summary>

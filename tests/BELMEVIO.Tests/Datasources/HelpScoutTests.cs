@@ -51,6 +51,7 @@ namespace BELMEVIO.Tests
 
             Assert.Equal("", lFailReason);
             Assert.Equal(new[] { "Phone", "ID", "DisplayName", "Organization", "Email", "City", "Address", "State", "PostalCode", "Country", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.Equal(TDatasourceFieldTypeEnum.Organization, lResult.DatasourceFields[3].FieldType);
             Assert.Equal(3, lResult.DatasourceRows.Count);
             Assert.Equal(new[] { "020 1234567", "7", "Ann Smith", "Acme", "ann@acme.test", "Haarlem", "Main 1 2nd floor", "NH", "2011 AB", "NL", "https://secure.helpscout.net/contacts/7" }, lResult.DatasourceRows[0]);
             Assert.Equal(new[] { "06 12345678|Ann Smith", "030 7654321|Cees Smith" }, lResult.DatasourceRows.Skip(1).Select(r => r[0] + "|" + r[2]));

@@ -44,6 +44,7 @@ namespace BELMEVIO.Tests
 
             Assert.Equal("", lFailReason);
             Assert.Equal(new[] { "ID", "Email", "Phone", "DisplayName", "Address", "City", "Country", "PostalCode", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.Equal(TDatasourceFieldTypeEnum.String, lResult.DatasourceFields[7].FieldType);
             Assert.Equal(3, lResult.DatasourceRows.Count);
             Assert.Equal(new[] { "7", "ann@acme.test", "020 1234567", "Ann Smith", "Main 1", "Haarlem", "NL", "2011 AA", "https://eu.kleosapp.com/app/identities/7" }, lResult.DatasourceRows[0]);
             Assert.Equal(new[] { "06 12345678", "020 7654321" }, lResult.DatasourceRows.Skip(1).Select(r => r[2]));

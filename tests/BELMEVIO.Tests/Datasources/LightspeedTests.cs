@@ -34,6 +34,7 @@ namespace BELMEVIO.Tests
 
             Assert.Equal("", lFailReason);
             Assert.Equal(new[] { "Identifier", "DisplayName", "PhoneNumber", "Mobile", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.Equal(TDatasourceFieldTypeEnum.String, lResult.DatasourceFields[1].FieldType);
             Assert.Equal(3, lResult.TotalRecords);
             Assert.Equal(2, lResult.DatasourceRows.Count);
             Assert.Equal(new[] { "11", "Ann van Dijk", "020 1234567", "06 12345678", "https://us.lightspeedapp.com/?name=customer.views.customer&form_name=view&id=11&tab=details" }, lResult.DatasourceRows[0]);

@@ -42,6 +42,7 @@ namespace BELMEVIO.Tests
 
             Assert.Equal("", lFailReason);
             Assert.Equal(new[] { "Phone", "ID", "Email", "DisplayName", "Department", "PopUpUri", "Type", "Address", "PostalCode", "Organization", "City" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.Equal(new[] { TDatasourceFieldTypeEnum.Organization, TDatasourceFieldTypeEnum.City }, lResult.DatasourceFields.Skip(9).Select(f => f.FieldType).ToArray());
             string lCrm = "https://crm-" + cEnvironment + ".xiaoshouyi.com/bff/neoweb#/entityDetail/";
             Assert.Equal(new[] { "020 1234567", "11", "li@acme.test", "Li Wei", "Sales", lCrm + "contact/11?objectApiKey=contact&recordId=11", "Contact", "", "", "", "" }, lResult.DatasourceRows[0]);
             Assert.Equal(new[] { "06 12345678", "11" }, lResult.DatasourceRows[1].Take(2));

@@ -50,6 +50,8 @@ namespace BELMEVIO.Tests
             Assert.Equal("", lFailReason);
             Assert.Equal(new[] { "Identifier", "DisplayName", "PhoneNumber", "PhoneLabel", "Type", "PopUpUri", "RelationType", "Organization", "ContactPerson", "RelationManager" },
                 lResult.DatasourceFields.Select(f => f.Identifier));
+            Assert.DoesNotContain(lResult.DatasourceFields, f => f.FieldType == TDatasourceFieldTypeEnum.Int);
+            Assert.Equal(TDatasourceFieldTypeEnum.Organization, lResult.DatasourceFields[7].FieldType);
             Assert.Equal(4, lResult.DatasourceRows.Count);
             Assert.Equal(new[] { "organization:1", "Acme", "020 1234567", "phone", "Organization", "https://x/o1", "Client", "", "Ann Smith", "Mia" }, lResult.DatasourceRows[0]);
             Assert.Equal(new[] { "person:1", "Bob Jones", "020 7654321", "work_phone", "Person", "https://x/p1", "", "Acme", "", "" }, lResult.DatasourceRows[1]);
