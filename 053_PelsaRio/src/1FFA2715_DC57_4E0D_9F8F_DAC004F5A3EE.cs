@@ -218,8 +218,8 @@ namespace PelsaRio
         {
             AddDatasourceField(new TDatasourceField { Identifier = "DisplayName", FieldLabel = "DisplayName", FieldType = TDatasourceFieldTypeEnum.String });
             AddDatasourceField(new TDatasourceField { Identifier = "Main PhoneNumber", FieldLabel = "Main PhoneNumber", FieldType = TDatasourceFieldTypeEnum.PhoneNumber });
-            AddDatasourceField(new TDatasourceField { Identifier = "Home PhoneNumber", FieldLabel = "Home PhoneNumber", FieldType = TDatasourceFieldTypeEnum.PhoneNumber });
             AddDatasourceField(new TDatasourceField { Identifier = "Mobile PhoneNumber", FieldLabel = "Mobile PhoneNumber", FieldType = TDatasourceFieldTypeEnum.PhoneNumber });
+            AddDatasourceField(new TDatasourceField { Identifier = "Home PhoneNumber", FieldLabel = "Home PhoneNumber", FieldType = TDatasourceFieldTypeEnum.PhoneNumber });
             AddDatasourceField(new TDatasourceField { Identifier = "PopUpUri", FieldLabel = "PopUpUri", FieldType = TDatasourceFieldTypeEnum.Uri});
         }
 

@@ -35,8 +35,8 @@ namespace BELMEVIO.Tests
             var (lResult, lFailReason) = mHarness.GetData(cType, Settings);
 
             Assert.Equal("", lFailReason);
-            Assert.Equal(new[] { "DisplayName", "Main PhoneNumber", "Home PhoneNumber", "Mobile PhoneNumber", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
-            // the plug-in puts the mobile number under "Home PhoneNumber" and the office number under "Mobile PhoneNumber"
+            Assert.Equal(new[] { "DisplayName", "Main PhoneNumber", "Mobile PhoneNumber", "Home PhoneNumber", "PopUpUri" }, lResult.DatasourceFields.Select(f => f.Identifier));
+            // the mobile number goes under "Mobile PhoneNumber" and the office number under "Home PhoneNumber"
             Assert.Equal(new[] { "Ann Smith", "020 1234567", "06 12345678", "020 7654321", "https://app.sharpspring.com/lead/101" }, lResult.DatasourceRows[0]);
             Assert.Equal(new[] { "Jones", "", "06 87654321", "", "https://app.sharpspring.com/lead/103" }, lResult.DatasourceRows[1]);
             Assert.Equal(2, lResult.DatasourceRows.Count);
