@@ -66,9 +66,10 @@ namespace VelnoRa
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
 
-            // The API key and user key are joined as "key:userkey" and Base64-encoded.
+            // The API key and user key are joined as "key:userkey" and Base64-encoded after the
+            // Userkeyauth scheme.
             String credentials = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes($"{mApiKey}:{mSetting.UserKey}"));
-            request.Headers.Add("Authorization", credentials);
+            request.Headers.Add("Authorization", "Userkeyauth " + credentials);
             request.Headers.Add("include", "addresses,phones,emails,urls,important_information,accounts");
 
             request.Accept = "application/json";

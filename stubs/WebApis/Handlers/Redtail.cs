@@ -1,6 +1,6 @@
 // Stands in for the Redtail CRM public API v1 that 063_VelnoRa calls:
 //   GET https://dev.otw.redtailtechnology.com/api/public/v1/contacts?page=n (pages from 1)
-//       header Authorization: Base64("<api key>:<user key>") (as the plug-in sends it, or after "Userkeyauth ");
+//       header Authorization: Userkeyauth Base64("<api key>:<user key>");
 //       header include: "addresses,phones,emails,..." (only the lists named there are in the answer)
 //       -> {"contacts": [{id, full_name, company_name, addresses?, phones?, emails?}], "meta": {total_records, total_pages}}:
 //       the user's contacts in the order put in, PageSize (default 100) a page; 401 {message} for an unknown key pair.
@@ -32,7 +32,7 @@ namespace WebApis
             aApi.MapGet("/api/public/v1/contacts", (HttpRequest aRequest) =>
             {
                 string lHeader = aRequest.Headers.Authorization.ToString();
-                lHeader = lHeader.StartsWith("Userkeyauth ", StringComparison.OrdinalIgnoreCase) ? lHeader.Substring(12).Trim() : lHeader.Trim();
+                lHeader = lHeader.StartsWith("Userkeyauth ", StringComparison.OrdinalIgnoreCase) ? lHeader.Substring(12).Trim() : "";
                 string lKeys;
                 try
                 {
