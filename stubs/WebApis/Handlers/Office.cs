@@ -2,6 +2,7 @@
 // 011_BELMEVIODatasourceOffice calls for the signed-in user ("me"):
 //   GET  /v1.0/me/contacts[?$top=&$skip=]   -> {value: [contacts of the page], @odata.nextLink (when more)}; 10 a page
 //   POST /v1.0/me/translateExchangeIds {sourceIdType: "restId", targetIdType: "entryId", inputIds: [...]}
+//        (the id list's name spelt as here: 400 for another case)
 //        -> {value: [{sourceId, targetId} or {sourceId, errorDetails} for an id that is no contact]};
 //        the entry id is "00000000" followed by the hex digits of the rest id's UTF-8 bytes
 //   Bearer: an access token that the token service (CrmTokens.cs) handed out for "office" (401 otherwise).
@@ -54,7 +55,7 @@ namespace WebApis
                     return Results.Json(new { error = new { code = "InvalidAuthenticationToken", message = "Access token is empty or invalid." } }, statusCode: 401);
                 }
                 JsonObject lBody = await TStandIn.ReadJson(aRequest);
-                if ((string)lBody["sourceIdType"] != "restId" || (string)lBody["targetIdType"] != "entryId" || lBody["inputIds"] is not JsonArray lInputIds)
+                if ((string)lBody["sourceIdType"] != "restId" || (string)lBody["targetIdType"] != "entryId" || !lBody.Any(p => p.Key == "inputIds") || lBody["inputIds"] is not JsonArray lInputIds)
                 {
                     return Results.Json(new { error = new { code = "BadRequest", message = "restId to entryId with inputIds only" } }, statusCode: 400);
                 }
