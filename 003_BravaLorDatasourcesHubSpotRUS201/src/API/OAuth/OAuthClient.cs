@@ -188,7 +188,7 @@ namespace BravaLor.Datasources.HubSpot.RUS2015.API.OAuth
         }
 
         /// <summary>
-        /// The same encoded parameters go into both the URL query and the form body.
+        /// The encoded parameters go into the form body; the URL holds the endpoint's path alone.
         /// </summary>
         private AuthorizationResult requestTokens(Dictionary<string, string> dataToSend)
         {
@@ -202,7 +202,7 @@ namespace BravaLor.Datasources.HubSpot.RUS2015.API.OAuth
                 q[data.Key] = data.Value;
             }
             builder.Query = q.ToString();
-            string url = builder.Uri.ToString();
+            string url = builder.Uri.GetLeftPart(UriPartial.Path);
 
             var webRequest = (HttpWebRequest)WebRequest.Create(url);
             // UTF8Encoding(false) writes no byte order mark, which would otherwise corrupt the
