@@ -34,6 +34,7 @@ namespace BELMEVIODatasourceQuickBooks
         private string _tokenUrl = "https://oauth.platform.intuit.com/oauth2/v1/tokens/bearer";
         private string _accessToken = null;
         private string _refreshToken = null;
+        private int _startPosition = 1;
 
         private const string _registrySubKey = @"SOFTWARE\BravaLor\Datasources\QuickBooks";
         private const string _registryKeyRefreshToken = "TK";
@@ -59,12 +60,13 @@ namespace BELMEVIODatasourceQuickBooks
                     return false;
                 }
 
+                bool isLast = false;
                 try
                 {
-                    int i = 1;
-                    bool isLast = false;
-                    // The query is paged in blocks of 1000 starting at position 1. For example,
-                    // the second request asks for positions 1001 to 2000.
+                    int i = _startPosition;
+                    // The query is paged in blocks of 1000 from the position of the next customer
+                    // to read, 1 on the first call. For example, the second request of a call
+                    // that started at 1 asks for positions 1001 to 2000.
                     do
                     {
                         string url = "https://quickbooks.api.intuit.com/v3/company/" + mSettings.CompanyID + "/query";
@@ -87,6 +89,7 @@ namespace BELMEVIODatasourceQuickBooks
 
                                 foreach (var customer in data["Customer"])
                                 {
+                                    _startPosition++;
                                     string aId = (string)customer["Id"];
                                     string aName = (string)customer["DisplayName"];
 
@@ -110,17 +113,17 @@ namespace BELMEVIODatasourceQuickBooks
                                         aList.Add(ContactRecords(aId, aName, aPhone, aMobile));
                                         aIndex++;
 
-                                        // The foreach loop is left once the caller's batch size is
-                                        // reached.
+                                        // The batch ends once the caller's batch size is reached;
+                                        // the next call goes on after this customer.
                                         if (aList.Count >= aRequestSize)
                                         {
                                             break;
                                         }
                                     }
                                 }
-                                // The offset moves forward by the page size whether or not rows
-                                // were emitted from this page.
-                                i = i + 1000;
+                                // The offset moves past every customer read, whether or not
+                                // rows were emitted from it.
+                                i = _startPosition;
                             }
                         }
                         else
@@ -130,7 +133,7 @@ namespace BELMEVIODatasourceQuickBooks
                             isLast = true;
                         }
                     }
-                    while (!isLast);
+                    while (!isLast && aList.Count < aRequestSize);
                 }
                 catch (Exception e)
                 {
@@ -139,7 +142,7 @@ namespace BELMEVIODatasourceQuickBooks
                     Failed = true;
                     return false;
                 }
-                return true;
+                return !isLast;
             }
             catch (Exception e)
             {
@@ -155,7 +158,7 @@ namespace BELMEVIODatasourceQuickBooks
         protected override void CreateDatasourceFields()
         {
             AddDatasourceField(new TDatasourceField() { Identifier = Constants.DB_FIELD_CONTACT_IDENTIFIER, FieldLabel = Constants.DB_FIELD_CONTACT_IDENTIFIER, FieldType = TDatasourceFieldTypeEnum.String });
-            AddDatasourceField(new TDatasourceField() { Identifier = "DisplayName", FieldLabel = "DisplayName", FieldType = TDatasourceFieldTypeEnum.Int });
+            AddDatasourceField(new TDatasourceField() { Identifier = "DisplayName", FieldLabel = "DisplayName", FieldType = TDatasourceFieldTypeEnum.String });
             AddDatasourceField(new TDatasourceField() { Identifier = "PhoneNumber", FieldLabel = "PhoneNumber", FieldType = TDatasourceFieldTypeEnum.PhoneNumber });
             AddDatasourceField(new TDatasourceField() { Identifier = "Mobile", FieldLabel = "Mobile", FieldType = TDatasourceFieldTypeEnum.PhoneNumber });
             AddDatasourceField(new TDatasourceField() { Identifier = Constants.DB_FIELD_POPUP_URI, FieldLabel = Constants.DB_FIELD_POPUP_URI, FieldType = TDatasourceFieldTypeEnum.Uri });
