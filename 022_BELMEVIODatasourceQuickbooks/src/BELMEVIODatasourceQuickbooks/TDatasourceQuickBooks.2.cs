@@ -63,14 +63,13 @@ namespace BELMEVIODatasourceQuickBooks
                 bool isLast = false;
                 try
                 {
-                    int i = _startPosition;
                     // The query is paged in blocks of 1000 from the position of the next customer
                     // to read, 1 on the first call. For example, the second request of a call
                     // that started at 1 asks for positions 1001 to 2000.
                     do
                     {
                         string url = "https://quickbooks.api.intuit.com/v3/company/" + mSettings.CompanyID + "/query";
-                        string body = "Select * from Customer startposition " + i.ToString() + " maxresults 1000";
+                        string body = "Select * from Customer startposition " + _startPosition.ToString() + " maxresults 1000";
                         WebResponse response = PostWebResponse(url, body);
 
                         if (response != null)
@@ -89,6 +88,8 @@ namespace BELMEVIODatasourceQuickBooks
 
                                 foreach (var customer in data["Customer"])
                                 {
+                                    // Every customer read moves the position on, whether or not
+                                    // it gives a row.
                                     _startPosition++;
                                     string aId = (string)customer["Id"];
                                     string aName = (string)customer["DisplayName"];
@@ -121,9 +122,6 @@ namespace BELMEVIODatasourceQuickBooks
                                         }
                                     }
                                 }
-                                // The offset moves past every customer read, whether or not
-                                // rows were emitted from it.
-                                i = _startPosition;
                             }
                         }
                         else

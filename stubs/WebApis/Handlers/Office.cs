@@ -55,7 +55,7 @@ namespace WebApis
                     return Results.Json(new { error = new { code = "InvalidAuthenticationToken", message = "Access token is empty or invalid." } }, statusCode: 401);
                 }
                 JsonObject lBody = await TStandIn.ReadJson(aRequest);
-                if ((string)lBody["sourceIdType"] != "restId" || (string)lBody["targetIdType"] != "entryId" || !lBody.Any(p => p.Key == "inputIds") || lBody["inputIds"] is not JsonArray lInputIds)
+                if ((string)lBody["sourceIdType"] != "restId" || (string)lBody["targetIdType"] != "entryId" || lBody.FirstOrDefault(p => p.Key == "inputIds").Value is not JsonArray lInputIds)
                 {
                     return Results.Json(new { error = new { code = "BadRequest", message = "restId to entryId with inputIds only" } }, statusCode: 400);
                 }

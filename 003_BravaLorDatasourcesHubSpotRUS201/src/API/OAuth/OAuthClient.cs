@@ -201,7 +201,6 @@ namespace BravaLor.Datasources.HubSpot.RUS2015.API.OAuth
             {
                 q[data.Key] = data.Value;
             }
-            builder.Query = q.ToString();
             string url = builder.Uri.GetLeftPart(UriPartial.Path);
 
             var webRequest = (HttpWebRequest)WebRequest.Create(url);
