@@ -16,6 +16,7 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
         public event EventHandler<OutlookExporterAddressBooksCompletedEventArgs> OnAddressBooksCompleted;
         public event EventHandler<OutlookExporterExportProgressEventArgs> OnExportProgress;
         public event EventHandler<OutlookExporterExportCompletedEventArgs> OnExportCompleted;
+        public event EventHandler<OutlookExporterExportFailedEventArgs> OnExportFailed;
                     
         public OutlookExporterNamedPipeServer() : base("OutlookExporterEvents20161208")
         {
@@ -54,6 +55,7 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
                         break;
                     case OutlookExporterEventType.ExportFailed:
                         var failedEvent = JsonConvert.DeserializeObject<OutlookExporterExportFailedEvent>(e.Message);
+                        fireExportFailed(failedEvent.Id, failedEvent.FailReason);
                         break;
                     default:
                         throw new InvalidOperationException(string.Format("Received unknown communication from Outlook Exporter"));
@@ -93,6 +95,14 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
             }
         }
 
+        private void fireExportFailed(string id, string failReason)
+        {
+            if (OnExportFailed != null)
+            {
+                OnExportFailed(this, new OutlookExporterExportFailedEventArgs { Reference = id, FailReason = failReason });
+            }
+        }
+
         #endregion Event Firing
     }
 
@@ -112,6 +122,11 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
     public class OutlookExporterExportCompletedEventArgs : OutlookExporterEventArgs
     {
         public string ExportFile { get; set; }
+    }
+
+    public class OutlookExporterExportFailedEventArgs : OutlookExporterEventArgs
+    {
+        public string FailReason { get; set; }
     }
 
     /// <summary>

@@ -31,6 +31,7 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
         
         private IEnumerable<AddressBook> addressBooks;
         private string exportFile;
+        private string exportFailReason;
         private DateTime timeOut;
         
         /// <summary>
@@ -53,6 +54,7 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
 
         /// <summary>
         /// Same blocking pattern as GetAddressBooks; returns the path of the file the helper wrote.
+        /// A failure is rethrown with the message of the exception inside the aggregate.
         /// </summary>
         public string ExportToFile(string Reference, string[] AddressBookEntryIds, int ReturnSize)
         {
@@ -65,7 +67,7 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
             catch (AggregateException ae)
             {
                 finalizeOutlookExporterCommunication();
-                throw new InvalidOperationException(ae.Message);
+                throw new InvalidOperationException(ae.InnerException.Message);
             }
         }
 
@@ -84,6 +86,7 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
             events.OnAddressBooksCompleted += events_OnAddressBooksCompleted;
             events.OnExportProgress += events_OnExportProgress;
             events.OnExportCompleted += events_OnExportCompleted;
+            events.OnExportFailed += events_OnExportFailed;
             events.Start();
         }
 
@@ -100,6 +103,7 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
             events.OnAddressBooksCompleted -= events_OnAddressBooksCompleted;
             events.OnExportProgress -= events_OnExportProgress;
             events.OnExportCompleted -= events_OnExportCompleted;
+            events.OnExportFailed -= events_OnExportFailed;
         }
 
         #region Async Tasks
@@ -133,16 +137,19 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
         {
             return Task.Factory.StartNew<string>(() =>
             {
-                // Cleared before sending, so a path from an earlier export cannot end the wait.
+                // Cleared before sending, so a path or failure from an earlier export cannot end the wait.
                 exportFile = null;
+                exportFailReason = null;
                 this.initializeOutlookExporterCommunication();
 
                 client.ExportData(Reference, AddressBookEntryIds, ReturnSize);
                 this.setTimeOut();
 
-                // A reply whose ExportFile is null keeps this loop waiting.
+                // A reply whose ExportFile is null keeps this loop waiting; a failure reported by the
+                // helper ends it with the helper's reason.
                 while (exportFile == null)
                 {
+                    if (exportFailReason != null) throw new DatasourceException("Outlook Exporter failed to create export: " + exportFailReason);
                     if (DateTime.Now > timeOut) throw new DatasourceException("Outlook Exporter timed out. Failed to create export");
                     Thread.Sleep(100);
                 }
@@ -189,6 +196,11 @@ namespace BravaLor.Datasources.OutlookExporter.Exporter
         {
             this.exportFile = e.ExportFile;
             this.fireExportCompleted(e.Reference, e.ExportFile);
+        }
+
+        private void events_OnExportFailed(object sender, OutlookExporterExportFailedEventArgs e)
+        {
+            this.exportFailReason = e.FailReason ?? "";
         }
 
         #region Event Firing

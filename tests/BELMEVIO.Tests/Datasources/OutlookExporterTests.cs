@@ -107,5 +107,13 @@ namespace BELMEVIO.Tests
             Assert.Contains("\"FullName\":\"Anna de Vries\"", lExport.Added.First(r => r.Number == "+31611122233").Info);
             Assert.Contains(lExport.Progress, p => p.Progress == 2 && p.TotalRecords == 2);
         }
+
+        [Fact]
+        public void ExportOfAnUnknownAddressBookFailsWithTheHelpersReason()
+        {
+            var lExport = mHarness.Export(TaskManagerHarness.Task(cType, new { AddressBookEntryIdsDelimited = EntryId("Archive") }, TSchedulerAction.StartFull, Guid.NewGuid().ToString(), new TDatasourceField[0]));
+
+            Assert.Contains("Address book " + EntryId("Archive") + " not found.", lExport.Failed);
+        }
     }
 }
