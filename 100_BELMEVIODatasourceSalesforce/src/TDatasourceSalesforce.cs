@@ -327,9 +327,10 @@ namespace BELMEVIODatasourceSalesforce
 							try
 							{
 								string id, contactName, contactType;
-								// Versions "2" and "3" produce the full column layout. Any other
-								// non-empty version uses the legacy five-column layout below.
-								if (mSettings.DatasourceVersion == "2" || mSettings.DatasourceVersion == "3")
+								// Any non-empty version produces the full column layout, as the
+								// accounts and leads do. An empty version uses the legacy
+								// five-column layout below.
+								if (!string.IsNullOrEmpty(mSettings.DatasourceVersion))
 								{
 									HashSet<string> phones = new HashSet<string>();
 									foreach (string phoneField in mContactPhoneFields)

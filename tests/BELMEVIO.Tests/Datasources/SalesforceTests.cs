@@ -22,7 +22,7 @@ namespace BELMEVIO.Tests
             TaskManagerHarness.ForgetIntegration(mIntegrationGuid);
         }
 
-        private object Settings(string aToken = "TOKEN", string aPassword = "pw") => new { UserName = mUsername, Password = aPassword, Token = aToken, DatasourceVersion = "3" };
+        private object Settings(string aToken = "TOKEN", string aPassword = "pw", string aVersion = "3") => new { UserName = mUsername, Password = aPassword, Token = aToken, DatasourceVersion = aVersion };
 
         private void PutIn(int aPageSize, object[] aAccounts, object[] aContacts, object[] aLeads)
         {
@@ -57,6 +57,20 @@ namespace BELMEVIO.Tests
             Assert.Equal(new[] { "020 1234568", "Ann Smith", "Acme", "ann@acme.test", "Main 1", "Haarlem", "NL", lBase + "003A", "Olga Owner", "003A", "CEO", "Board" }, lResult.DatasourceRows[1]);
             Assert.Equal("06 12345678", lResult.DatasourceRows[2][0]);
             Assert.Equal(new[] { "020 7654321", "Lee Lead", "Leads BV", "lee@leads.test", "", "", "", lBase + "00QA", "", "00QA", "Buyer", "" }, lResult.DatasourceRows[3]);
+        }
+
+        [Fact]
+        public void PreviewOfAnotherVersionGivesContactsInTheColumnsOfAccountsAndLeads()
+        {
+            PutIn(2000, new object[] { new { Id = "001A", Name = "Acme", Phone = "020 1234567" } },
+                new object[] { new { Id = "003A", Name = "Ann Smith", AccountId = "001A", Phone = "020 1234568" } },
+                new object[] { new { Id = "00QA", Name = "Lee Lead", Company = "Leads BV", Phone = "020 7654321" } });
+
+            var (lResult, lFailReason) = new TaskManagerHarness().GetData(cType, Settings(aVersion: "1"));
+
+            Assert.Equal("", lFailReason);
+            Assert.Equal(new[] { 9, 9, 9 }, lResult.DatasourceRows.Select(r => r.Length));
+            Assert.Equal(new[] { "020 1234568", "Ann Smith", "Acme" }, lResult.DatasourceRows[1].Take(3));
         }
 
         [Fact]
