@@ -42,7 +42,10 @@ namespace BELMEVIO
         loWebRequest.Method = "DELETE";
         loWebRequest.Timeout = 1000;
 
-        WebResponse loWebResponse = loWebRequest.GetResponse();
+        // the connection is handed back only when the response is closed
+        using (WebResponse loWebResponse = loWebRequest.GetResponse())
+        {
+        }
       }
       catch (WebException loEx)
       {

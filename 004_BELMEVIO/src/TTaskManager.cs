@@ -250,8 +250,9 @@ namespace BELMEVIO
         }
 
         /// <summary>
-        /// Returns null when the configuration is null, when the assembly file does not exist, or
-        /// when the class is not found. The caller treats null as an installation error.
+        /// Returns null when the configuration is null, when the assembly file does not exist, when
+        /// the class is not found, or when it cannot be wired. The caller treats null as an
+        /// installation error.
         /// </summary>
         protected IDatasource GetDllInstance(TDatasourceConfiguration aDatasourceConfiguration)
         {
@@ -329,6 +330,7 @@ namespace BELMEVIO
                         }
                         catch (Exception e)
                         {
+                            lDatasource = null;
                             FireLogEvent(TLogLevelEnum.Error, string.Format("Failed to load datasource. File={0}, Class={1}, Exception={2}", aDatasourceConfiguration.RelativeFilePath, aDatasourceConfiguration.Class, e.Message));
                         }
                     }
@@ -631,7 +633,7 @@ namespace BELMEVIO
             {
                 lRegistryKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BravaLor\Datasources\LocalSettings\" + aEventArgs.IntegrationGuid);
             }
-            aEventArgs.Value = lRegistryKey.GetValue(aEventArgs.Identifier).ToString();
+            aEventArgs.Value = lRegistryKey.GetValue(aEventArgs.Identifier)?.ToString();
         }
         /// <summary>
         /// Uses the same key choice as the read handler, so a value written here is the one read
