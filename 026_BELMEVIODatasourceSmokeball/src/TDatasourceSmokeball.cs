@@ -103,7 +103,7 @@ namespace BELMEVIODatasourceSmokeball
   {
     private SmokeballSettings mSettings;
     private string mApiKey = "";
-    private string mApiBaseUrl = "https://stagingapi.smokeball.com";
+    private string mApiBaseUrl = "https://api.smokeball.com";
     private DateTime mTokenExpiresAt = DateTime.UtcNow;
     private string mHostUrl = "";
     private int mContactsFound = 0;

@@ -32,7 +32,7 @@ namespace BELMEVIO.Tests
 
         private void PutIn(params object[] aContacts)
         {
-            WebApisStandIn.Post("smokeball/stagingapi.smokeball.com.au", new { ApiKey = mApiKey, Contacts = aContacts });
+            WebApisStandIn.Post("smokeball/api.smokeball.com.au", new { ApiKey = mApiKey, Contacts = aContacts });
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace BELMEVIO.Tests
 
             Assert.Null(lError);
             var lSettings = Newtonsoft.Json.Linq.JObject.FromObject(lResult);
-            Assert.Equal("https://stagingapi.smokeball.com.uk", (string)lSettings["ApiBaseUrl"]);
+            Assert.Equal("https://api.smokeball.com.uk", (string)lSettings["ApiBaseUrl"]);
             Assert.StartsWith("smokeball-", (string)lSettings["AccessToken"]);
             Assert.InRange((DateTime)lSettings["TokenExpiresAt"], DateTime.UtcNow.AddSeconds(1700), DateTime.UtcNow.AddSeconds(1800));
         }
