@@ -360,8 +360,8 @@ namespace JaltaVex
             catch (Exception e)
             { 
                 FireLogEvent(TDatasourceLogLevelEnum.Error, $"Exception while getting total: {e.Message}");
-                // On failure the total stays 0, which makes AddDatasourceRowsContacts return false
-                // at once.
+                // A total that cannot be read fails the import instead of reading it as empty.
+                Failed = true;
                 return total;
             }
 

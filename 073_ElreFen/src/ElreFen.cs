@@ -355,13 +355,14 @@ namespace ElreFen {
                 // reply is used.
                 var lResponse = Fuse5ApiRequestData( "account/all", 0, 1 );
                 var lData = GetFuse5ApiResponseData( lResponse );
-                // This throws if "total" is missing or is not an integer. The catch then returns
-                // 0, and that type is treated as empty.
+                // This throws if "total" is missing or is not an integer. The catch then sets
+                // Failed, so the import fails instead of treating that type as empty.
                 int lTotal = lData["total"].ToObject<int>();
                 FireLogEvent( TDatasourceLogLevelEnum.Error, $"Requesting total accounts: result={lTotal}" );
                 return lTotal;
             } catch ( Exception lEx ) {
                 FireLogEvent( TDatasourceLogLevelEnum.Error, $"Requesting total accounts raised exception: ex={lEx.Message}" );
+                Failed = true;
                 return 0;
             }
         }
@@ -375,6 +376,7 @@ namespace ElreFen {
                 return lTotal;
             } catch ( Exception lEx ) {
                 FireLogEvent( TDatasourceLogLevelEnum.Error, $"Requesting total contacts raised exception: ex={lEx.Message}" );
+                Failed = true;
                 return 0;
             }
         }
@@ -388,6 +390,7 @@ namespace ElreFen {
                 return lTotal;
             } catch ( Exception lEx ) {
                 FireLogEvent( TDatasourceLogLevelEnum.Error, $"Requesting total leads raised exception: ex={lEx.Message}" );
+                Failed = true;
                 return 0;
             }
         }
@@ -511,7 +514,7 @@ namespace ElreFen {
         private JToken GetFuse5ApiResponseData( Fuse5ApiResponse aApiResponse ) {
             // The checks run in order: authentication must say "success", and exactly one service
             // result must exist, because exactly one service is sent. Any other shape throws, and
-            // the caller's catch turns that into Failed or a total of 0.
+            // the caller's catch turns that into Failed.
             if ( aApiResponse.authenticate != null ) {
                 if ( aApiResponse.authenticate.status == "success" ) {
                     if ( aApiResponse.services != null && aApiResponse.services.Count() == 1 ) {

@@ -47,7 +47,7 @@ namespace BELMEVIODatasourceSuiteCRMOnline
                 if (aIndex >= aTotal)
                     return false;
                 // Once a call has seen an empty page or a failed request, every later call returns
-                // false at once.
+                // false at once; a failed request also fails the import.
                 if (_finished)
                     return false;
 
@@ -61,6 +61,7 @@ namespace BELMEVIODatasourceSuiteCRMOnline
                         {
                             if (response == null)
                             {
+                                Failed = true;
                                 _finished = true;
                                 break;
                             }

@@ -127,7 +127,8 @@ namespace BELMEVIODatasourceQuickBooks
                         else
                         {
                             // A null response means the request failed or there was no access
-                            // token, and either case ends paging.
+                            // token, and either case ends paging and fails the import.
+                            Failed = true;
                             isLast = true;
                         }
                     }
@@ -288,13 +289,18 @@ namespace BELMEVIODatasourceQuickBooks
                         total = (int)JObject.Parse(stream.ReadToEnd())["QueryResponse"]["totalCount"];
                     }
                 }
+                else
+                {
+                    // A failed request fails the import instead of reading it as empty.
+                    Failed = true;
+                }
 
-                // If the request fails or returns nothing, the total is 0.
                 return total;
             }
             catch (Exception e)
             {
                 FireLogEvent(TDatasourceLogLevelEnum.Warning, String.Format("Exception while getting total: {0}", e.Message));
+                Failed = true;
                 return total;
             }
         }

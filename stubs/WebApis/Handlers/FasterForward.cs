@@ -5,8 +5,9 @@
 //   GET  /api/service/telefonie?access_token=..&pagina=<from 1>&per_pagina=<n>
 //        -> {"_embedded": {"telefonie": [record + "_links": {dossierInElements, registratieAanmakenInDossier}]},
 //            "_links": {"self", "laatste": {"href": "/api/service/telefonie?pagina=<last>&per_pagina=<n>"}}}:
-//        the records of the token's organisation ("*": all), in the order put in; 401 for an unknown token.
-// Control: POST /_control/fasterforward/databases {DataBase (host name), UserName, Secret,
+//        the records of the token's organisation ("*": all), in the order put in; 401 for an unknown token, 503 {error}
+//        while the database is in maintenance.
+// Control: POST /_control/fasterforward/databases {DataBase (host name), UserName, Secret, Maintenance? (false),
 //          Records: [{dossier, organisatieNummer?, eerstePersoon, eerstePersoonTelefoonAlgemeen, ...}]}
 
 using System.Collections.Concurrent;
@@ -20,6 +21,7 @@ namespace WebApis
         {
             public string UserName;
             public string Secret;
+            public bool Maintenance;
             public List<JsonObject> Records = new List<JsonObject>();
         }
 
@@ -57,6 +59,10 @@ namespace WebApis
                 {
                     return Results.Json(new { error = "access_denied", message = "The resource owner or authorization server denied the request." }, statusCode: 401);
                 }
+                if (mDatabases[lGrant.Host].Maintenance)
+                {
+                    return Results.Json(new { error = "maintenance", message = "The service is temporarily unavailable." }, statusCode: 503);
+                }
                 int lPage = int.TryParse(aRequest.Query["pagina"], out int lP) && lP > 0 ? lP : 1;
                 int lPerPage = int.TryParse(aRequest.Query["per_pagina"], out int lN) && lN > 0 ? lN : 25;
                 List<JsonObject> lRecords = mDatabases[lGrant.Host].Records.Where(r => lGrant.Organisation == "*" || r["organisatieNummer"]?.ToString() == lGrant.Organisation).ToList();
@@ -89,7 +95,7 @@ namespace WebApis
             aControl.MapPost("/databases", async (HttpRequest aRequest) =>
             {
                 JsonObject lBody = await TStandIn.ReadJson(aRequest);
-                TDatabase lDatabase = new TDatabase { UserName = (string)lBody["UserName"], Secret = (string)lBody["Secret"] };
+                TDatabase lDatabase = new TDatabase { UserName = (string)lBody["UserName"], Secret = (string)lBody["Secret"], Maintenance = (bool?)lBody["Maintenance"] ?? false };
                 lDatabase.Records.AddRange((lBody["Records"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(r => (JsonObject)r.DeepClone()));
                 mDatabases[(string)lBody["DataBase"] ?? ""] = lDatabase;
                 TStandIn.Print(Name, string.Format("database {0} put in with {1} records", (string)lBody["DataBase"], lDatabase.Records.Count));

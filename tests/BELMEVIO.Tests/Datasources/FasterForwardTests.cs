@@ -20,9 +20,11 @@ namespace BELMEVIO.Tests
 
         private string Host => mDataBase + ".fasterforwardelements.nl";
 
-        private void PutIn(params object[] aRecords)
+        private void PutIn(params object[] aRecords) => PutIn(false, aRecords);
+
+        private void PutIn(bool aMaintenance, params object[] aRecords)
         {
-            WebApisStandIn.Post("fasterforward/databases", new { DataBase = Host, UserName = "telefonie", Secret = "geheim", Records = aRecords });
+            WebApisStandIn.Post("fasterforward/databases", new { DataBase = Host, UserName = "telefonie", Secret = "geheim", Maintenance = aMaintenance, Records = aRecords });
         }
 
         [Fact]
@@ -57,6 +59,17 @@ namespace BELMEVIO.Tests
             Assert.Null(lExport.Failed);
             Assert.Equal(19100, lExport.CompletedCount);
             Assert.Contains("\"Organisation\":\"Klant 19100\"", lExport.Added.Single(r => r.Number == "+31201019100").Info);
+        }
+
+        [Fact]
+        public void TotalThatCannotBeReadFailsTheRun()
+        {
+            PutIn(true, new { dossier = "D1", organisatie = "Klant", organisatieTelefoonAlgemeen = "020 1234567" });
+
+            var (lResult, lFailReason) = mHarness.GetData(cType, new { UserName = "telefonie", Secret = "geheim", DataBase = mDataBase });
+
+            Assert.Null(lResult);
+            Assert.Equal("Reading the datasource failed.", lFailReason);
         }
 
         [Fact]

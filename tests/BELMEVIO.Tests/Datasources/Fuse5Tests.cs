@@ -60,15 +60,15 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
-        public void RefusedApiKeyGivesNothingAndLogsThePluginsMessage()
+        public void RefusedApiKeyFailsAndLogsThePluginsMessage()
         {
             PutIn(new object[] { new { account_id = "5", phone_numbers = new[] { "020 1234567" } } }, new object[0], new object[0]);
 
             var (lResult, lFailReason) = mHarness.GetData(cType, Settings("wrong"));
 
-            // the plug-in counts a refused key as no records (GetTotal gives 0) and only logs why
-            Assert.Equal("", lFailReason);
-            Assert.Empty(lResult.DatasourceRows);
+            // a total that cannot be read fails the run instead of counting as no records
+            Assert.Null(lResult);
+            Assert.Equal("Reading the datasource failed.", lFailReason);
             Assert.Contains(mHarness.Log, l => l.Contains("Requesting total accounts raised exception: ex=Fuse 5 API responds with authentication unsuccessfull. Error code=AUTH_FAILED, message=\"Invalid API key\""));
         }
     }

@@ -58,6 +58,18 @@ namespace BELMEVIO.Tests
         }
 
         [Fact]
+        public void ContactsRefusedAfterEverySignInFailTheRun()
+        {
+            // every token is refused at once: the sign-ins run out while the contacts are read
+            PutIn(0, new { id = "c1", attributes = new { name = "Ann Smith", phone_work = "020 1234567" } });
+
+            var (lResult, lFailReason) = mHarness.GetData(cType, Settings());
+
+            Assert.Null(lResult);
+            Assert.Equal("Reading the datasource failed.", lFailReason);
+        }
+
+        [Fact]
         public void RefusedClientFailsWithThePluginsMessage()
         {
             PutIn(null, new { id = "c1", attributes = new { name = "Ann Smith", phone_work = "020 1234567" } });
