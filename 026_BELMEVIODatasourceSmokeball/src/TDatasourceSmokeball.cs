@@ -410,7 +410,7 @@ namespace BELMEVIODatasourceSmokeball
         throw new ArgumentException("Invalid Smokeball Datasource settings");
       if (string.IsNullOrEmpty(mSettings.Region))
         throw new ArgumentException("Missing setting: Region");
-      // Must run after Region is validated, since it appends the region suffix to the base URL.
+      // Must run after Region is validated, since it sets the region's host in the base URL.
       MakeApiBaseUrls();
 
       if (string.IsNullOrEmpty(mSettings.HostUrl))
@@ -446,9 +446,9 @@ namespace BELMEVIODatasourceSmokeball
     }
 
     /// <summary>
-    /// Appends the region suffix to the API host, so "AU" gives the base host plus ".au". "US" and
-    /// any unknown region keep the base host unchanged. Calling this twice would append the suffix
-    /// twice.
+    /// Gives the API host of the region: "AU" gives the base host plus ".au", "UK" the base host
+    /// under ".co.uk". "US" and any unknown region keep the base host unchanged. Calling this twice
+    /// would change the host twice.
     /// </summary>
     protected void MakeApiBaseUrls()
     {
@@ -459,7 +459,7 @@ namespace BELMEVIODatasourceSmokeball
           mApiBaseUrl = mApiBaseUrl + ".au";
           break;
         case "UK":
-          mApiBaseUrl = mApiBaseUrl + ".uk";
+          mApiBaseUrl = mApiBaseUrl.Replace(".com", ".co.uk");
           break;
         default: break;
       }

@@ -1,5 +1,5 @@
 // Stands in for the Smokeball REST API that 026_BELMEVIODatasourceSmokeball calls, per regional host
-// (api.smokeball.com, api.smokeball.com.au, api.smokeball.com.uk):
+// (api.smokeball.com, api.smokeball.com.au, api.smokeball.co.uk):
 //   GET /contacts?offset=&limit=  -> {offset, limit, size, value: [contacts of that page]}: limit 500 by default and
 //        at most 500 (400 above); an empty value past the last contact.
 //   Needs "Authorization: Bearer <token>" with a token that the token service (Handlers/CrmTokens.cs, product
@@ -22,7 +22,7 @@ namespace WebApis
         private readonly ConcurrentDictionary<string, TRegion> mRegions = new ConcurrentDictionary<string, TRegion>(StringComparer.OrdinalIgnoreCase);
 
         public string Name => "smokeball";
-        public string[] Hosts => new[] { "api.smokeball.com", "api.smokeball.com.au", "api.smokeball.com.uk" };
+        public string[] Hosts => new[] { "api.smokeball.com", "api.smokeball.com.au", "api.smokeball.co.uk" };
 
         public void MapApi(IEndpointRouteBuilder aApi)
         {

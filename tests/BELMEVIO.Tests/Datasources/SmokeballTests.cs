@@ -73,7 +73,7 @@ namespace BELMEVIO.Tests
 
             Assert.Null(lError);
             var lSettings = Newtonsoft.Json.Linq.JObject.FromObject(lResult);
-            Assert.Equal("https://api.smokeball.com.uk", (string)lSettings["ApiBaseUrl"]);
+            Assert.Equal("https://api.smokeball.co.uk", (string)lSettings["ApiBaseUrl"]);
             Assert.StartsWith("smokeball-", (string)lSettings["AccessToken"]);
             Assert.InRange((DateTime)lSettings["TokenExpiresAt"], DateTime.UtcNow.AddSeconds(1700), DateTime.UtcNow.AddSeconds(1800));
         }
