@@ -59,13 +59,14 @@ namespace WebApis
                 {
                     return Results.Json(new { error = "access_denied", message = "The resource owner or authorization server denied the request." }, statusCode: 401);
                 }
-                if (mDatabases[lGrant.Host].Maintenance)
+                TDatabase lDatabase = mDatabases[lGrant.Host];
+                if (lDatabase.Maintenance)
                 {
                     return Results.Json(new { error = "maintenance", message = "The service is temporarily unavailable." }, statusCode: 503);
                 }
                 int lPage = int.TryParse(aRequest.Query["pagina"], out int lP) && lP > 0 ? lP : 1;
                 int lPerPage = int.TryParse(aRequest.Query["per_pagina"], out int lN) && lN > 0 ? lN : 25;
-                List<JsonObject> lRecords = mDatabases[lGrant.Host].Records.Where(r => lGrant.Organisation == "*" || r["organisatieNummer"]?.ToString() == lGrant.Organisation).ToList();
+                List<JsonObject> lRecords = lDatabase.Records.Where(r => lGrant.Organisation == "*" || r["organisatieNummer"]?.ToString() == lGrant.Organisation).ToList();
                 int lLast = Math.Max(1, (lRecords.Count + lPerPage - 1) / lPerPage);
                 JsonArray lPageRecords = new JsonArray(lRecords.Skip((lPage - 1) * lPerPage).Take(lPerPage).Select(r =>
                 {
